@@ -1,0 +1,6 @@
+namespace BCCommon
+{
+    public class Class1
+    {
+    }
+}

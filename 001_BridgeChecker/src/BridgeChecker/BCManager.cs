@@ -1,0 +1,1497 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using System.Management;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Collections;
+using bridgechecker_unified_service;
+using BridgeChecker.Common;
+using System.Configuration;
+using System.Data.OleDb;
+using System.Xml;
+using csdlite;
+using System.Net;
+using Cryptlex;
+using System.Xml.Linq;
+using System.Security.Cryptography;
+using System.Xml.Serialization;
+using System.Timers;
+using System.ServiceProcess;
+
+namespace BridgeChecker
+{
+    public class BCManager
+    {
+        public static String pathOfAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/MireTor/BridgeChecker";
+        public static String pathOfConfigFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/MireTor/BridgeChecker/bc_do_not_delete.txt";
+        public static String pathOfDB = pathOfAppDataFolder + "/settings.mdb";
+        public static String pathofSer = pathOfAppDataFolder + "\\serializedx.txt";
+        public static String pathOfLogFile = pathOfAppDataFolder + "\\bclog.log";
+        public static String pathOftempLogFile = pathOfAppDataFolder + "\\bclogtemp.log";
+        private static TextWriter logger1 = null;
+        private static bool LoggingEnaled1 = true;
+        private System.Timers.Timer serverCaller = new System.Timers.Timer();
+        private CryptorEngine CE = new CryptorEngine();
+
+        public bool CheckForServer = true;
+        public string response = "";
+        public string SHost = "https://manage.example";
+        private Thread serverThread;
+        public OleDbConnection myConnection;
+        public bool removeStation = false;
+
+        public bool ISrunning = false;
+        BridgeChecker.BridgeCheckerService.AdapterInfo obj = new BridgeChecker.BridgeCheckerService.AdapterInfo();
+        CommonAdapterInfo obj1 = new CommonAdapterInfo();
+        public static string pathOfTempFile = pathOfAppDataFolder + "\\inputparams.txt";
+        public string Finout = "";
+        
+        public TcpListener serverSocket;
+        private TcpClient client;
+        public bool isstart = false;
+        public string tempstr;
+        public bool createLOG = false;
+
+        public string serverhost
+        {
+            get;
+            set;
+        }
+        public int serverport
+        {
+            get;
+            set;
+        }
+        public string profileid
+        {
+            get;
+            set;
+        }
+
+        public String pkey
+        {
+            get;
+            set;
+        }
+
+
+        public Boolean isConnected { get; set; }
+        public Boolean isRegistered { get; set; }
+
+        public String Msg
+        {
+            get;
+            set;
+        }
+
+        public String statuS
+        {
+            get;
+            set;
+        }
+        public String PolicyInfo
+        {
+            get;
+            set;
+        }
+
+        public String UniqueId
+        {
+            get;
+            set;
+        }
+        public bool addp = false;
+        public void initializeServerSettings()
+        {
+            try
+            {
+                string[] arrayText = File.ReadAllLines(pathOfConfigFile);
+                foreach (String line in arrayText)
+                {
+                    if (line.Length > 0)
+                    {
+                        if (line.StartsWith("serverhost"))
+                        {
+                            serverhost = line.Substring(line.IndexOf("=") + 1);
+                        }
+                        else if (line.StartsWith("serverport"))
+                        {
+                            String value = line.Substring(line.IndexOf("=") + 1);
+                            if (!string.IsNullOrEmpty(value))
+                            {
+                                serverport = Convert.ToInt32(value);
+                            }
+                        }
+                        else if (line.StartsWith("profileid"))
+                        {
+                            if (line.Substring(line.IndexOf("=") + 1) == "")
+                            {
+                                profileid = line.Substring(line.IndexOf("=") + 1);
+                            }
+                            else
+                            {
+                                profileid = Decrypt(line.Substring(line.IndexOf("=") + 1), true);
+
+                                if (profileid.IndexOf('-') > 0)
+                                {
+                                    string demo = profileid;
+                                    profileid = profileid.Substring(0, profileid.IndexOf('-'));
+                                    demo = demo.Remove(0, demo.IndexOf('-') + 1);
+                                    serverhost = demo;
+                                    if (demo == "")
+                                    {
+                                        serverhost = SHost;
+                                    }
+                                    else if (demo.ToLower() == "delta")
+                                    {
+                                        serverhost = "http://delta.example";
+                                    }
+                                    else
+                                    {
+                                        serverhost = demo;
+                                    }
+                                }
+                                else
+                                {
+                                    try
+                                    {
+                                        profileid = profileid.Substring(0, profileid.IndexOf('-'));
+                                    }
+                                    catch { }
+                                    serverhost = SHost;
+                                }
+                            }
+                        }
+                        else if (line.StartsWith("pkey"))
+                        {
+                            if(line.Substring(line.IndexOf("=") + 1)=="")
+                            {
+                                pkey = line.Substring(line.IndexOf("=") + 1);
+                            }
+                            else
+                            {
+                            pkey = Decrypt(line.Substring(line.IndexOf("=") + 1), true);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                tempstr = ex.Message;
+            }
+
+        }
+
+
+        private void SendCommand(int command)
+        {
+            ServiceController bcService = new ServiceController("BridgeCheckerservice");
+            if (bcService.Status == ServiceControllerStatus.Running)
+            {
+                bcService.ExecuteCommand(command);
+            }
+            else
+            {
+                statuS = "Settings saved but BrdigeChecker service is not running...";
+            }
+        }
+
+
+
+        //For encrypt decrypt of profile id and profile key //
+        public string Encrypt(string toEncrypt, bool useHashing)
+        {
+            byte[] keyArray;
+
+            byte[] toEncryptArray = UTF8Encoding.UTF8.GetBytes(toEncrypt);
+
+            System.Configuration.AppSettingsReader settingsReader = new AppSettingsReader();
+
+            string key = "ENCRYPTION_KEY";
+
+            if (useHashing)
+            {
+                MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
+                keyArray = hashmd5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
+                hashmd5.Clear();
+            }
+            else
+                keyArray = UTF8Encoding.UTF8.GetBytes(key);
+
+            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
+            tdes.Key = keyArray;
+            tdes.Mode = CipherMode.ECB;
+            tdes.Padding = PaddingMode.PKCS7;
+
+            ICryptoTransform cTransform = tdes.CreateEncryptor();
+            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            tdes.Clear();
+            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+        }
+
+        public string Decrypt(string cipherString, bool useHashing)
+        {
+            byte[] keyArray;
+            byte[] toEncryptArray = Convert.FromBase64String(cipherString);
+
+            System.Configuration.AppSettingsReader settingsReader = new AppSettingsReader();
+
+            string key = "ENCRYPTION_KEY";
+            if (useHashing)
+            {
+                //if hashing was used get the hash code with regards to your key
+                MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
+                keyArray = hashmd5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
+                //release any resource held by the MD5CryptoServiceProvider
+                hashmd5.Clear();
+            }
+            else
+            {
+                //if hashing was not implemented get the byte code of the key
+                keyArray = UTF8Encoding.UTF8.GetBytes(key);
+            }
+
+            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
+            //set the secret key for the tripleDES algorithm
+            tdes.Key = keyArray;
+            //mode of operation. there are other 4 modes. 
+            //We choose ECB(Electronic code Book)
+            tdes.Mode = System.Security.Cryptography.CipherMode.ECB;
+            //padding mode(if any extra byte added)
+
+            tdes.Padding = PaddingMode.PKCS7;
+
+
+            ICryptoTransform cTransform = tdes.CreateDecryptor();
+            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            tdes.Clear();
+            return Encoding.UTF8.GetString(resultArray);
+        }
+
+        // To save settings ...
+        public void savePWD(string pwd)
+        {
+            string encryptedPwd = CE.Encrypt(pwd, true);
+
+            try
+            {
+                if (!System.IO.Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker"))
+                {
+                    System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker");
+                }
+
+                TextWriter tw = new StreamWriter(pathOfConfigFile);
+
+                tw.WriteLine("passW=" + encryptedPwd);
+                tw.Close();
+
+
+            }
+            catch
+            {
+
+            }
+        }
+        public string SaveTotxtfile(string profileI, string profileK)
+        {
+            addp = true;
+            string profileId = "";
+            profileId = profileI;
+
+            String pport = "";
+
+            string profileForDB = CE.Encrypt(profileId, true);
+            string profileKeyForDB = CE.Encrypt(profileK, true);
+            String sHostL = "";
+            try
+            {
+                string[] arrayText = File.ReadAllLines(pathOfConfigFile);
+                foreach (String line in arrayText)
+                {
+                    if (line.Length > 0 && line.StartsWith("stationid"))
+                    {
+                        sHostL = line.Substring(line.IndexOf("=") + 1);
+                        break;
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+
+            }
+            try
+            {
+                if (!System.IO.Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker"))
+                {
+                    System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker");
+                }
+
+                TextWriter tw = new StreamWriter(pathOfConfigFile);
+                serverhost = sHostL;
+                if (!string.IsNullOrEmpty(pport))
+                {
+                    serverport = Convert.ToInt32(pport);
+                }
+                if (!(string.IsNullOrEmpty(profileid)) && !profileid.Equals(profileForDB))
+                {
+                    addp = true;
+                }
+                profileid = profileForDB;
+                pkey = profileKeyForDB;
+                tw.WriteLine("stationid=" + sHostL);
+
+                tw.WriteLine("serverhost=" + serverhost);
+                if (!(string.IsNullOrEmpty(pport)))
+                {
+                    tw.WriteLine("serverport=" + pport);
+                }
+
+                tw.WriteLine("profileid=" + profileForDB);
+                tw.WriteLine("pkey=" + profileKeyForDB);
+                tw.Close();
+                return "Configuration information saved.";
+            }
+            catch (System.Exception ex)
+            {
+                return "Sorry! unable to save settings. Plz try later.";
+            }
+        }
+        public String getDeviceId(RegistryKey rkey)
+        {
+            try
+            {
+                String[] keys = rkey.GetValueNames();
+                String devicid = "";
+                foreach (String tempkey in keys)
+                {
+                    if (tempkey.Equals("DeviceId"))
+                    {
+                        devicid = rkey.GetValue(tempkey).ToString();
+                        break;
+                    }
+                }
+
+                return devicid;
+            }
+            catch(Exception ex)
+            {
+                CreateFromKeys();
+                return "";
+            }
+        }
+        public void CreateFromKeys()
+        {
+            try
+            {
+                Microsoft.Win32.RegistryKey hkml = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
+                hkml.CreateSubKey("BridgeChecker");
+                hkml.OpenSubKey("BridgeChecker", true);
+                Microsoft.Win32.RegistryKey keyy = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).OpenSubKey("BridgeChecker", true);
+                WriteToKeys(keyy, "DeviceID", "");
+                keyy.Close();
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+        public void WriteToKeys(RegistryKey rkey, string key, string value)
+        {
+            try
+            {
+                if (rkey == null)
+                {
+                    rkey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).OpenSubKey("BridgeChecker", true);
+                }
+                rkey.SetValue(key, value);
+            }
+            catch(Exception ex)
+            {
+
+            }
+        }
+
+        public void setConfig(bool variable)
+        {
+            if (variable)
+            {
+                ConfigurationSettings.AppSettings.Set("alldisabled", "1");
+            }
+            else if (!variable)
+            {
+                ConfigurationSettings.AppSettings.Set("alldisabled", "0");
+            }
+        }
+        public void setConfigPassword(string variable)
+        {
+            if (!string.IsNullOrEmpty(variable))
+            {
+                ConfigurationSettings.AppSettings.Set("password", variable);
+            }
+        }
+
+        #region XML Request
+        public string createXMLClientRequest()
+        {
+            try
+            {
+                //create the object
+                obj1.ProfileId = profileid;
+                obj1.ProfileKey = pkey;
+                obj1.SystemName = Environment.MachineName;
+
+                ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+
+                string os = String.Empty;
+
+                foreach (ManagementObject managementObject in mos.Get())
+                {
+                    os = managementObject["Caption"].ToString();
+                    break;
+                }
+                obj1.SystemType = os;
+                obj1.CommandStatus = "success";
+
+                obj1.MACAddress = getHostMacAddress("ethernet");
+                StringBuilder SerialNumber = new StringBuilder();
+                string gn = string.Empty;
+                try
+                {
+                    string stts;
+                    bool conne, regis, rs;
+                    string uid;
+                    readSerialize(out stts, out conne, out regis, out rs, out uid);
+
+                }
+                catch (Exception exd)
+                {
+                }
+                ManagementClass MyBios = new ManagementClass("win32_BIOS");
+                foreach (ManagementObject MO in MyBios.GetInstances()) { gn = MO.Properties["SerialNumber"].Value.ToString(); break; }
+
+                String pwdstr = null;
+                    if (File.Exists(pathOfTempFile))
+                    {
+                        addp = true;
+                        string[] arrayText = File.ReadAllLines(pathOfTempFile);
+                        foreach (String line in arrayText)
+                        {
+                            if (line.Length > 0 && line.StartsWith("PASSWORD"))
+                            {
+                                pwdstr = line.Substring(line.IndexOf("=") + 1);
+                            }
+                        }
+                        if (string.IsNullOrEmpty(pwdstr)) { pwdstr = "123"; }
+                        ConfigurationSettings.AppSettings.Set("password", pwdstr);
+                    }
+                    else
+                    {
+                        pwdstr = ConfigurationSettings.AppSettings.Get("password");
+                    }
+                    if (string.IsNullOrEmpty(pwdstr)) { pwdstr = "123"; }
+                    ConfigurationSettings.AppSettings.Set("password", pwdstr);
+
+                //Creating the XML document
+                XmlDocument doc = new XmlDocument();
+                //Creating the XML declaration part
+                //<xml version="1.0" encoding="UTF-8">
+                XmlNode node = doc.CreateXmlDeclaration("1.0", "UTF-8", null);
+                doc.AppendChild(node);
+                //Creating the other nodes
+                XmlNode parent_node = doc.CreateElement("ClientRequest");
+                doc.AppendChild(parent_node);
+
+                XmlElement ProfileId = doc.CreateElement("ProfileId");
+                XmlElement ProfileKey = doc.CreateElement("ProfileKey");
+                XmlElement SystemName = doc.CreateElement("SystemName");
+                XmlElement SystemType = doc.CreateElement("SystemType");
+                XmlElement MACAddress = doc.CreateElement("MACAddress");
+                XmlElement DeviceId = doc.CreateElement("DeviceId");
+                XmlElement uniqueId = doc.CreateElement("uniqueId");
+                XmlElement SystemAdapters = doc.CreateElement("SystemAdapters");
+                XmlElement Adapter = doc.CreateElement("Adapter");
+                XmlElement DisplayName = doc.CreateElement("DisplayName");
+                XmlElement DeviceName = doc.CreateElement("DeviceName");
+                XmlElement Status = doc.CreateElement("Status");
+                XmlElement Category = doc.CreateElement("Category");
+                XmlElement Type = doc.CreateElement("Type");
+                XmlElement macad = doc.CreateElement("Mac");
+                XmlElement CommandStatus = doc.CreateElement("CommandStatus");
+                XmlElement Command = doc.CreateElement("Command");
+                XmlElement status = doc.CreateElement("status");
+                XmlElement Params = doc.CreateElement("Params");
+                XmlElement Param = doc.CreateElement("Param");
+                XmlElement name = doc.CreateElement("name");
+                XmlElement value1 = doc.CreateElement("value");
+                XmlElement password = doc.CreateElement("password");
+                XmlElement stationLogData = doc.CreateElement("stationLogData");
+                XmlElement logData = doc.CreateElement("logData");
+
+                XmlElement logLines = doc.CreateElement("logLines");
+
+                parent_node.AppendChild(ProfileId);
+                    ProfileId.InnerText = obj1.ProfileId;
+                    parent_node.AppendChild(ProfileKey);
+                    ProfileKey.InnerText = obj1.ProfileKey;
+                    parent_node.AppendChild(SystemName);
+                    SystemName.InnerText = Environment.MachineName;
+                    parent_node.AppendChild(SystemType);
+                    SystemType.InnerText = os;
+                    parent_node.AppendChild(MACAddress);
+                    MACAddress.InnerText = getHostMacAddress("ethernet");
+                    parent_node.AppendChild(DeviceId);
+                    DeviceId.InnerText = gn;
+                parent_node.AppendChild(uniqueId);
+                uniqueId.InnerText = UniqueId;
+                if (addp)
+                {
+                    parent_node.AppendChild(password);
+                    password.InnerText = pwdstr;
+                }
+                parent_node.AppendChild(SystemAdapters);
+                GetAdapters4Xml(SystemAdapters, Adapter, DisplayName, DeviceName, Status, Category, Type, macad);
+                parent_node.AppendChild(CommandStatus);
+                Command.AppendChild(status);
+                Command.AppendChild(Params);
+                Params.AppendChild(Param);
+                Param.AppendChild(name);
+                Param.AppendChild(value1);
+                String[] operation = { "adapterInfo", "policyInfo", "removeStation" };
+                foreach (String opersation in operation)
+                {
+                    Command.SetAttribute("name", opersation);
+                    status.InnerText = "success";
+                    if (opersation == "policyInfo")
+                    {
+                        name.InnerText = "policyName";
+                        value1.InnerText = "BCMode_Policy_1";
+                    }
+                    else if (opersation == "removeStation")
+                    {
+                        name.InnerText = "stationMAC";
+                        value1.InnerText = getHostMacAddress("ethernet");
+
+                    }
+
+                    CommandStatus.AppendChild(Command.Clone());
+                }
+                try
+                {
+                    if (createLOG)
+                    {
+                          parent_node.AppendChild(stationLogData);
+                        stationLogData.AppendChild(logLines);
+                        logLines.InnerText = nooflines;
+                        stationLogData.AppendChild(logData);
+                        XmlCDataSection Data = doc.CreateCDataSection("<p>" + getlogDATA(Convert.ToInt16(nooflines)) + "</p>");
+                        logData.AppendChild(Data);
+                    }
+                }
+                catch
+                { }
+                string aa = doc.OuterXml;
+                    createLOG = false;
+                nooflines = "0";
+                    return aa;
+            }
+            catch (IOException ex)
+            {
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
+        #endregion
+
+
+        #region MACaddress
+        //To fetch Mac addresss
+        public string getHostMacAddress(string adapterName)
+        {
+            string mac = "", aName = "", adapterType = "";
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapter WHERE Manufacturer != 'Microsoft' AND NOT PNPDeviceID LIKE 'ROOT\\\\%'");
+            ManagementObjectCollection collection = searcher.Get();
+            ArrayList adapters = new ArrayList();
+            foreach (ManagementObject obj in collection)
+            {
+                aName = (string)obj["Name"];
+                adapterType = GetTypeOfAdapter(aName);
+                if ("ethernet".Equals(adapterName))
+                {
+                    if (adapterType.ToLower().IndexOf("thernet") > 0)
+                    {
+                        mac = (string)obj["MACAddress"];
+                    }
+                }
+                else
+                {
+                    if (adapterName.Equals(aName))
+                    {
+                        mac = (string)obj["MACAddress"];
+                    }
+                }
+            }
+            return mac;
+        }
+
+        public string GetTypeOfAdapter(string AdapterName)
+        {
+            string result1 = "";
+
+            IPGlobalProperties computerProperties = IPGlobalProperties.GetIPGlobalProperties();
+            NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
+
+            foreach (NetworkInterface adapter in nics)
+            {
+                IPInterfaceProperties properties = adapter.GetIPProperties();
+                string description = adapter.Description;
+                string name = adapter.Name;
+
+                PhysicalAddress physicalAddress = adapter.GetPhysicalAddress();
+                byte[] bytes = physicalAddress.GetAddressBytes();
+                StringBuilder builder = new StringBuilder();
+
+                String typetwo = adapter.NetworkInterfaceType.ToString();
+                if (description.ToLower() == AdapterName.ToLower())
+                {
+                    result1 = typetwo;
+                    break;
+                }
+
+            }
+
+            if (result1.ToLower().IndexOf("thernet") > 0)
+                return result1;
+            else if (result1.IndexOf("less") > 0)
+                return result1;
+            else if (result1 == "")
+                if (AdapterName.ToLower().IndexOf("mobile") >= 0)
+                    return "Mobile";
+                else if (AdapterName.ToLower().IndexOf("modem") >= 0)
+                    return "Modem";
+                else if (AdapterName.ToLower().IndexOf("wireless") >= 0)
+                    return "Wireless";
+                else if (AdapterName.ToLower().IndexOf("thernet") >= 0)
+                    return "Ethernet";
+                else
+                    return result1;
+            else
+                return result1;
+        }
+        #endregion
+
+
+        private void GetAdapters4Xml(XmlElement elementE, XmlElement elementS, XmlElement element1, XmlElement element2, XmlElement element3, XmlElement element4, XmlElement element5, XmlElement macad)
+        {
+
+            myConnection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pathOfDB + ";Jet OLEDB:Database Password=Password;");
+
+            myConnection.Open();
+            OleDbCommand myCommand = new OleDbCommand("SELECT * FROM BC_SYSTEM_ADAPTER_LIST", myConnection);
+            OleDbDataReader reader = myCommand.ExecuteReader();
+            while (reader.Read())
+            {
+                elementS.AppendChild(element1);
+                element1.InnerText = reader["AdapterName"].ToString();
+                elementS.AppendChild(element2);
+                element2.InnerText = reader["AdapterName"].ToString();
+                elementS.AppendChild(element4);
+                element4.InnerText = reader["AdapterCategory"].ToString();
+                elementS.AppendChild(element5);
+                element5.InnerText = reader["AdapterType"].ToString();
+                string deviceID = reader["DeviceID"].ToString();
+                if (reader["AdapterType"].ToString().ToLower().Equals("mobile data card") || reader["AdapterType"].ToString().ToLower().Equals("modem"))
+                {
+                    CSDial cs = new CSDial();
+                    bool yyy= cs.entryIsActive(reader["AdapterName"].ToString());
+                    elementS.AppendChild(element3);
+                    if (yyy)
+                    {
+                        element3.InnerText = "Connected";
+                    }
+                    else
+                    {
+                        element3.InnerText = "Disconnected";
+                    }
+                }
+                else
+                {
+                    elementS.AppendChild(element3);
+                    element3.InnerText = GetConnectionstatusByAdaptername(reader["AdapterName"].ToString(), deviceID);
+                }
+                elementS.AppendChild(macad);
+                macad.InnerText = getHostMacAddress(reader["AdapterName"].ToString());
+                elementE.AppendChild(elementS.Clone());
+            }
+            reader.Close();
+            myConnection.Close();
+        }
+        public string GetConnectionstatusByAdaptername(String adapterName, String deviceID)
+        {
+
+            String NetConnectionStatus = "";
+            String status = "";
+            NetConnectionStatus = BCUtils.getAdapterNetConnectionStatus(adapterName, deviceID);
+            if (NetConnectionStatus.Equals("0"))
+            {
+                status = "Disconnected";
+            }
+            else if (NetConnectionStatus.Equals("1"))
+            {
+                status = "Connecting";
+            }
+            else if (NetConnectionStatus.Equals("2"))
+            {
+                status = "Connected";
+            }
+            else if (NetConnectionStatus.Equals("3"))
+            {
+                status = "Disconnecting";
+            }
+            else if (NetConnectionStatus.Equals("4"))
+            {
+                status = "Hardware not present";
+            }
+            else if (NetConnectionStatus.Equals("5"))
+            {
+                status = "Hardware disabled";
+            }
+            else if (NetConnectionStatus.Equals("6"))
+            {
+                status = "Hardware malfunction";
+            }
+            else if (NetConnectionStatus.Equals("7"))
+            {
+                status = "Media disconnected";
+            }
+            else if (NetConnectionStatus.Equals("8"))
+            {
+                status = "Authenticating";
+            }
+            else if (NetConnectionStatus.Equals("9"))
+            {
+                status = "Authentication succeeded";
+            }
+            else if (NetConnectionStatus.Equals("10"))
+            {
+                status = "Authentication failed";
+            }
+            else if (NetConnectionStatus.Equals("11"))
+            {
+                status = "Invalid address";
+            }
+            else if (NetConnectionStatus.Equals("12"))
+            {
+                status = "Credentials required";
+            }
+
+            return status;
+        }
+        #region HttpWebRequest
+        public string sendHttpSPostRequest(string serverHost, string serverPort, string data)
+        {
+            if (!ISrunning)
+            {
+                ISrunning = true;
+                try
+                {
+                    initializeServerSettings();
+                    if (String.IsNullOrEmpty(serverhost))
+                    {
+                        isConnected = false;
+                        isRegistered = false;
+                        ISrunning = false;
+                        removeStation = false;
+                        response = "Exception - Unable to connect to server.";
+                        return "Exception - Unable to connect to server.";
+                    }
+                    if (string.IsNullOrEmpty(data))
+                    {
+                        ISrunning = false;
+                        response = "IN send https - Will send request shortly....";
+                        return response;
+                    }
+                    String url = "";
+                    if (String.IsNullOrEmpty(serverPort) || "0".Equals(serverPort))
+                    {
+                        url = serverHost + "/rest/client";
+                    }
+                    else
+                    {
+                        url = serverHost + ":" + serverPort + "/rest/client";
+                    }
+                    if (String.IsNullOrEmpty(profileid) || String.IsNullOrEmpty(pkey))
+                    {
+                        ISrunning = false;
+                        Msg = "ProfileID and profilekey should not be empty.";
+                        removeStation = false;
+                        return Msg;
+                    }
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+                    ServicePointManager.Expect100Continue = true;
+
+                      HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url));
+                   
+                    request.Method = "POST";
+                    request.KeepAlive = false;
+                    request.ContentType = "application/xml";
+                    string postData;
+                    try
+                    {
+                        postData = data;
+                    }
+                    catch (Exception ex)
+                    {
+                        postData = "";
+                    }
+                    byte[] byteArray = System.Text.Encoding.GetEncoding(1252).GetBytes(postData);
+                    request.ContentLength = byteArray.Length;
+                    using (var requestStream = request.GetRequestStream())
+                    {
+                        requestStream.Write(byteArray, 0, byteArray.Length);
+
+                    }
+
+
+
+                    HttpWebResponse HttpResponse = (HttpWebResponse)request.GetResponse();
+                    var encoding = System.Text.Encoding.GetEncoding(1252);
+                    StreamReader reader = new StreamReader(HttpResponse.GetResponseStream(), encoding);
+                    string responseText = reader.ReadToEnd();
+                    HttpResponse.Close();
+                    reader.Close();
+
+                    isConnected = true;
+                    isRegistered = true;
+                    ISrunning = false;
+                    response = responseText;
+                    return responseText;
+
+                }
+
+                catch (System.Exception ex)
+                {
+
+                    if (ex.Message.ToLower().IndexOf("unable to connect") > 0)
+                    {
+                        isConnected = false;
+                    }
+                    isRegistered = false;
+                    ISrunning = false;
+                    response = "Exception - " + ex.Message;
+                    return "Exception - " + ex.Message;
+                }
+            }
+            else
+            { return "Already in execution."; }
+        }
+        #endregion
+
+        #region Handle Xml response from server to client
+        public void readServerResponse(string doc)
+        {
+            try
+            {
+                Msg = null;
+                createLOG  = false;
+                if (!string.IsNullOrEmpty(doc)&& doc.IndexOf("policyinfo")>0)
+                {
+                    string sqlQuery = "update BCMode_Settings set PROPERTY_VALUE = '0'";
+                    BCDBUtils dbutils = new BCDBUtils();
+                    dbutils.ExecuteUpdateQuery(sqlQuery);
+                    
+                }
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(doc);
+
+                foreach (XmlNode node in xmlDoc.SelectNodes("//ClientResponse/Command"))
+                {
+                    if ("adapterInfo".Equals(node.Attributes["name"].Value))
+                    {
+                        foreach (XmlNode node1 in node.ChildNodes)
+                        {
+                            if (node1.HasChildNodes)
+                            {
+                                foreach (XmlNode node2 in node1.ChildNodes)
+                                {
+                                    if (node2.HasChildNodes)
+                                    {
+                                        XmlNodeList list = node2.ChildNodes;
+                                        string deviceName = "";
+                                        string aType = "";
+                                        string aCategory = "";
+                                        foreach (XmlNode node3 in list)
+                                        {
+                                            try
+                                            {
+                                                if ("DeviceName".Equals(node3.Name))
+                                                {
+                                                    deviceName = node3.InnerText;
+                                                }
+                                                if ("Type".Equals(node3.Name))
+                                                {
+                                                    aType = getType(node3.InnerText);
+                                                }
+                                                if ("Category".Equals(node3.Name))
+                                                {
+                                                    aCategory = getCategory(node3.InnerText);
+                                                }
+                                            }
+                                            catch (System.Exception ex)
+                                            {
+                                                //No need to add the adapters now
+                                            }
+                                        }
+                                        updateAdapters(deviceName, aType, aCategory);
+                                    }
+                                }
+                            }
+
+                        }
+                    }
+
+
+
+
+                    if ("policyInfo".Equals(node.Attributes["name"].Value))
+                    {
+                        string sqlQuery = "update BCMode_Settings set PROPERTY_VALUE = '0'";
+                        BCDBUtils dbutils = new BCDBUtils();
+                        dbutils.ExecuteUpdateQuery(sqlQuery);
+                        PolicyInfo = "got";
+                        foreach (XmlNode node1 in node.ChildNodes)
+                        {
+                            foreach (XmlNode node2 in node1.ChildNodes)
+                            {
+                                foreach (XmlNode node3 in node2.ChildNodes)
+                                {
+                                    if ("ruleCode".Equals(node3.Name))
+                                    {
+                                        string policyName = GetPolicyName(Convert.ToInt16(node3.InnerText));
+                                        string sqlQueryL = "update BCMode_Settings set PROPERTY_VALUE = '1' where PROPERTY_TYPE = '" + policyName + "'";
+                                        BCDBUtils dbutilsL = new BCDBUtils();
+                                        dbutilsL.ExecuteUpdateQuery(sqlQueryL);
+                                        dbutilsL.ReleaseDBConnection();
+                                    }
+
+                                }
+                            }
+
+                        }
+                    }
+
+                    if ("removeStation".Equals(node.Attributes["name"].Value))
+                    {
+                        removeStation = true;
+                        string pwd = ConfigurationSettings.AppSettings.Get("password");
+                        PasswordUtil pwdUtil = new PasswordUtil();
+                        string hashedPWD = pwdUtil.hashCode(pwd);
+                        string sqlQuery = "UPDATE AdminPasswordTable SET AdminPWD='" + hashedPWD + "'";
+                        BCDBUtils dbutils = new BCDBUtils();
+                        dbutils.ExecuteUpdateQuery(sqlQuery);
+                        dbutils.ReleaseDBConnection();
+                        UniqueId = "";
+                        addp = true;
+                    }
+
+                    if ("errormessage".Equals(node.Attributes["name"].Value))
+                    {
+                        foreach (XmlNode node1 in node.ChildNodes)
+                        {
+                            if ("Message".Equals(node1.Name))
+                            {
+                                Msg = node1.InnerText;
+                                statuS = Msg;
+                            }
+                        }
+                    }
+                    if ("uniqueId".Equals(node.Attributes["name"].Value))
+                    {
+                        foreach (XmlNode node1 in node.ChildNodes)
+                        {
+                            if ("value".Equals(node1.Name))
+                            {
+                                if ("NOT_EXISTS".Equals(node1.InnerText))
+                                {
+                                    UniqueId = "";
+                                }
+                                else
+                                {
+                                    string uid = node1.InnerText;
+                                    UniqueId = uid;
+                                }
+                            }
+
+                        }
+                    }
+                    if ("password".Equals(node.Attributes["name"].Value))
+                    {
+                        foreach (XmlNode node1 in node.ChildNodes)
+                        {
+                            if ("value".Equals(node1.Name) && !string.IsNullOrEmpty(node1.InnerText))
+                            {
+                                PasswordUtil pwdUtil = new PasswordUtil();
+                                ConfigurationSettings.AppSettings.Set("password", node1.InnerText);
+                                string hashedPWD = pwdUtil.hashCode(node1.InnerText);
+                                string sqlQuery = "UPDATE AdminPasswordTable SET AdminPWD='" + hashedPWD + "'";
+                                BCDBUtils dbutils = new BCDBUtils();
+                                dbutils.ExecuteUpdateQuery(sqlQuery);
+                                dbutils.ReleaseDBConnection();
+                            }
+
+                        }
+                    }
+                    if ("agentLogInfo".Equals(node.Attributes["name"].Value))
+                    {
+                        foreach (XmlNode node1 in node.ChildNodes)
+                        {
+                            if ("NumberOfLines".Equals(node1.Name) && !string.IsNullOrEmpty(node1.InnerText))
+                            {
+                                nooflines = node1.InnerText;
+                                createLOG = true;
+                            }
+
+                        }
+                    }
+
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Msg = "Server returned an error";
+                statuS = Msg;
+            }
+        }
+
+        public string GetPolicyName(int ruleCode)
+        {
+            String res = "";
+            if (ruleCode == 1)
+            {
+                res = BCConstants.RULE_PRIMARY_ENABLE_DISABLE_SECONDARY;
+            }
+            if (ruleCode == 2)
+            {
+                res = BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN;
+            }
+            if (ruleCode == 5)
+            {
+                res = BCConstants.RULE_PRIMARY_DISABLE_ENABLE_SECONDARY;
+            }
+            if (ruleCode == 6)
+            {
+                res = BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS;
+            }
+            if (ruleCode == 3)
+            {
+                res = BCConstants.RULE_ENABLE_THIRD_IF_BOTH_ARE_DISCONNECTED;
+            }
+            if (ruleCode == 4)
+            {
+                res = BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER;
+            }
+            return res;
+        }
+
+        public string getType(String str)
+        {
+            if ("wired".Equals(str.ToLower()))
+            {
+                str = BCConstants.TYPE_WIRED;
+            }
+            if ("wireless".Equals(str.ToLower()))
+            {
+                str = BCConstants.TYPE_WIRELESS;
+            }
+            if ("modem".Equals(str.ToLower()))
+            {
+                str = BCConstants.TYPE_MODEM;
+            }
+            if ("mobile data card".Equals(str.ToLower()))
+            {
+                str = BCConstants.TYPE_MOBILE_DATA_CARD;
+            }
+            return str;
+        }
+        public void updateAdapters(String deviceName, String aType, String aCategory)
+        {
+            try
+            {
+                string sqlQuery = "update BC_SYSTEM_ADAPTER_LIST set AdapterType = '" + (aType ?? "").Replace("'", "''") + "',AdapterCategory = '" + (aCategory ?? "").Replace("'", "''") + "' where AdapterName = '" + (deviceName ?? "").Replace("'", "''") + "'";
+                BCDBUtils dbutils = new BCDBUtils();
+                dbutils.ExecuteUpdateQuery(sqlQuery);
+                dbutils.ReleaseDBConnection();
+            }
+            catch (System.Exception ex)
+            {
+
+            }
+
+        }
+
+        public string getCategory(String str)
+        {
+            if ("disabled".Equals(str.ToLower()))
+            {
+                str = BCConstants.CATEGORY_DISABLE;
+            }
+            if ("primary".Equals(str.ToLower()))
+            {
+                str = BCConstants.CATEGORY_PRIMARY;
+            }
+            if ("secondary".Equals(str.ToLower()))
+            {
+                str = BCConstants.CATEGORY_SECONDARY;
+            }
+            if ("third".Equals(str.ToLower()))
+            {
+                str = BCConstants.CATEGORY_THIRD;
+            }
+            if ("whitelist".Equals(str.ToLower()))
+            {
+                str = BCConstants.CATEGORY_WHITELIST;
+            }
+            return str;
+        }
+
+        #endregion
+
+
+        public string SendAndReceive(string data, string hostname)
+        {
+            try
+            {
+                string res = sendHttpSPostRequest(hostname, "", data);
+
+                if (!res.StartsWith("Exception"))
+                {
+                    if (string.IsNullOrEmpty(profileid) || string.IsNullOrEmpty(pkey))
+                    {
+                        addp = true;
+                        Msg = "ProfileID and profilekey should not be empty.";
+                        isConnected = false;
+                        isRegistered = false;
+                        removeStation = false;
+                    }
+                    else
+                    {
+                        readServerResponse(res);
+                    }
+                    if (Msg == null)
+                    {
+                        statuS = "Will send request shortly...";
+                        isConnected = true;
+                        isRegistered = true;
+                    }
+                    else if (!Msg.Equals("ProfileID and profilekey should not be empty."))
+                    {
+                        addp = true;
+                        isConnected = true;
+                        isRegistered = false;
+                        statuS = Msg;
+                    }
+                    else
+                    {
+                        addp = true;
+                        statuS = Msg;
+                        isConnected = true;
+                        isRegistered = false;
+                    }
+                    if (removeStation)
+                    {
+                        addp = true;
+                        statuS = "Agent is not registered.";
+                        isConnected = false;
+                        isRegistered = false;
+
+                        Msg = statuS;
+                    }
+                    
+                        if (String.IsNullOrEmpty(Msg))
+                        {
+                            if (string.IsNullOrEmpty(PolicyInfo))
+                            {
+                               
+                                return "Don't have any policy to apply.";
+                            }
+                            else
+                            {
+                                PolicyInfo = "";
+                            addp = false;
+                            return "Success";
+                        }
+
+                        }
+                        else
+                        {
+                        addp = true;
+                        return Msg;
+                    }
+                    
+                }
+                else
+                {
+                    addp = true;
+                    if (res.ToLower().IndexOf("server returned") > 0)
+                    {
+                        isConnected = true;
+                        res = res.Remove(0, 11);
+                        statuS = "Server returned an error.";
+                        res = statuS;
+                    }
+                    else
+                    {
+                        isConnected = false;
+                        res = res.Remove(0, 11);
+                        statuS = res;
+                        if (res.ToLower().IndexOf("reference not set") > 0)
+                        {
+                            statuS = "Unable to connect to server.";
+                        }
+                        else if (res.ToLower().IndexOf("able to connect") > 0)
+                        {
+                            statuS = "Unable to connect to remote server.";
+                        }
+                        else
+                        {
+                            statuS = "Server returned an error.";
+                        }
+                        res = statuS;
+
+                    }
+
+                    isRegistered = false;
+                    return res;
+
+
+                }
+
+
+            }
+            catch (Exception ardd)
+            {
+                return ardd.Message;
+            }
+        }
+
+        public String FirstGetConfigs()
+        {
+                #region generateXMLREQ
+                string data = (createXMLClientRequest());
+                return data;
+                #endregion
+
+        }
+        public String getConfigs()
+        {
+
+            try
+            {
+                String pid = profileid;
+                initializeServerSettings();
+                if (!string.IsNullOrEmpty(pid))
+                {
+                    if (!String.Equals(pid, profileid, StringComparison.OrdinalIgnoreCase))
+                    {
+                        addp = true;
+                    }
+
+                }
+                #region generateXMLREQ
+
+                string data = (createXMLClientRequest());
+                return data;
+                #endregion
+            }
+            catch (Exception exx)
+            {
+                return exx.Message;
+            }
+        }
+        #region RetriveLog
+        public String getlogDATA(int nol)
+        {
+            try
+            {
+                StringBuilder sb = new StringBuilder();
+                if (File.Exists(pathOftempLogFile))
+                {
+                    try
+                    {
+                        File.Delete(pathOftempLogFile);
+                    }
+                    catch { }
+
+
+                }
+                File.Copy(pathOfLogFile, pathOftempLogFile, true);
+                ArrayList allLines = new ArrayList();
+                int countOfL = File.ReadLines(pathOftempLogFile).Count();
+                countsOfl = countOfL;
+                if (nol > countOfL)
+                {
+                    nol = countOfL;
+                }
+                try
+                {
+                    foreach (string s in File.ReadLines(pathOftempLogFile).Reverse())
+                    {
+                        if (nol <= 0)
+                            break;
+                        else
+                        {
+                            nol -= 1;
+                            allLines.Add(s + "<br/>");
+                        }
+                    }
+                }
+                catch
+                { }
+                //Free unused memory
+                allLines.TrimToSize();
+                //Reverse the order
+                allLines.Reverse();
+           
+                //write to the string from arrayList
+                foreach (string s in allLines)
+                {
+                    sb.AppendLine(s);
+                }
+
+                //Free other allocations
+                allLines.Clear();
+                return sb.ToString();
+            }
+            catch (System.Exception ex)
+            {
+
+                return ex.ToString();
+            }
+        }
+        #endregion
+        #region serializationMechanism
+        public bool checkForSerialization = false;
+        public string catcherror = "";
+        public string universalError = "";
+        public string createSerialize(String stts, Boolean conne, Boolean regis, Boolean rs, string uid)
+
+        {
+            if (checkForSerialization)
+            {
+
+                return "File is accessed by another object.";
+            }
+            checkForSerialization = true;
+
+
+            String FinishtoSer = "";
+            FinishtoSer = "<Status>" + stts + ";<IsConnected>" + conne.ToString() + ";<IsRegistered>" + regis.ToString() + ";<RemoveStation>" + rs.ToString() + ";<uid>" + uid;
+            Finout = FinishtoSer;
+            try
+            {
+                
+
+                if ((File.Exists(pathofSer)))
+                {
+                    File.Delete(pathofSer);
+                }
+                XmlSerializer xMls = new XmlSerializer(typeof(string));
+
+                Stream file = new FileStream(pathofSer, FileMode.CreateNew);
+                xMls.Serialize(file, FinishtoSer);
+                file.Close();
+                return Finout;
+            }
+
+            catch (System.Exception ex)
+            {
+                return ex.Message;
+
+            }
+            finally
+            {
+                checkForSerialization = false;
+            }
+        }
+        public string nooflines = "";
+        public int countsOfl=0;
+        public void readSerialize(out string stts, out bool conne, out bool regis, out bool rs, out string idunique)
+        {
+            stts = "";
+            conne = false;
+            regis = false;
+            rs = false;
+            idunique = "";
+            try
+            {
+                String status = "";
+                Boolean conn = false;
+                Boolean regi = false;
+               
+                string path = pathofSer;
+
+                XmlSerializer xMl = new XmlSerializer(typeof(string));
+
+                Stream file = new FileStream(path, FileMode.Open, FileAccess.Read);
+
+
+
+                
+                
+                string FinishToRead = (string)xMl.Deserialize(file);
+                file.Close();
+                string[] d1 = FinishToRead.Split(';');
+                foreach (var d in d1)
+                {
+                    if (d.StartsWith("<Status>"))
+                    {
+                        var index1 = d.IndexOf('>');
+                        status = d.Substring(index1 + 1);
+                    }
+                    if (d.StartsWith("<IsConnected>"))
+                    {
+                        var index1 = d.IndexOf('>');
+
+                        conn = Convert.ToBoolean(d.Substring(index1 + 1));
+                    }
+                    if (d.StartsWith("<IsRegistered>"))
+                    {
+                        var index1 = d.IndexOf('>');
+                        regi = Convert.ToBoolean(d.Substring(index1 + 1));
+                    }
+                    if (d.StartsWith("<RemoveStation>"))
+                    {
+                        var index1 = d.IndexOf('>');
+                        rs = Convert.ToBoolean(d.Substring(index1 + 1));
+                    }
+                    if (d.StartsWith("<uid>"))
+                    {
+                        var index1 = d.IndexOf('>');
+                        UniqueId = d.Substring(index1 + 1);
+                        idunique =UniqueId;
+                    } 
+
+                }
+                stts = status;
+                conne = conn;
+                regis = regi;
+            }
+            catch (System.Exception ex)
+            {
+
+            }
+        }
+        #endregion
+    }
+
+
+}

@@ -1,0 +1,231 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Timers;
+
+namespace BridgeChecker
+{
+    /// <summary>
+    /// Static file logger: one shared writer for the process. Log output is suppressed when the
+    /// stored debug setting is "0", LogError output is not, and an hourly timer archives the file
+    /// once it passes 5 MB.
+    /// </summary>
+    public class Logger
+    {
+        private static TextWriter logger = null;
+        private static string loggingEnabled;
+        private static System.Timers.Timer   logRollingTimer = null;
+        private static string pathOfLogFile;
+        private static bool isRolling = false;
+
+        public static void initLoggerWithLogFilePath(string logFilePath)
+        {
+            // Only the first call does anything; later calls keep the first path and timer.
+            if (logger == null)
+            {
+                pathOfLogFile = logFilePath;
+
+                createNewFile();
+
+                logInitMesage();
+
+                UpdateLoggingLevel();
+
+                // 3600000 ms is one hour between size checks.
+                logRollingTimer = new System.Timers.Timer(3600000);
+                logRollingTimer.Elapsed += new ElapsedEventHandler(RollLogFileIfNeeded);
+                logRollingTimer.Enabled = true;
+            }
+        }
+
+        public static void UpdateLoggingLevel()
+        {
+            try
+            {
+                System.Collections.Hashtable appSettings = new BCDBUtils().GetBCAppSettings();
+                if (appSettings != null)
+                {   
+                    string retLoggingEnabled = (string)appSettings[BCConstants.DEBUG_LOGGING_ENABLED];
+
+                    // Only an explicit "0" turns debug logging off; a missing, empty or other
+                    // value turns it on.
+                    if (!string.IsNullOrEmpty(retLoggingEnabled) &&retLoggingEnabled.Equals("0"))
+                    {
+                        loggingEnabled = "0";
+                    }
+                    else
+                    {
+                        loggingEnabled = "1";
+                    }
+                }
+                else
+                {
+                    // When no settings come back the previous level stays, and LogError writes
+                    // even with debug logging off.
+                    Logger.LogError("**** Invalid settings for LoggingLevel ******** ");
+                }               
+            }
+            catch (Exception)
+            { 
+            }
+        }
+        private static void createNewFile()
+        {
+            FileInfo fileTarget = new FileInfo(pathOfLogFile);
+            // Append keeps earlier entries across restarts; FileShare.Read lets other programs
+            // read the file while it is open.
+            FileStream fileStream = fileTarget.Open(FileMode.Append, FileAccess.Write, FileShare.Read);
+            logger = new StreamWriter(fileStream);
+        }
+
+        private static void logInitMesage()
+        {
+            string versionNum = string.Join(",", BCUtils.getVersionAndBuild().ToArray());
+            Log("********Started Bridgechecker (" + versionNum + ") Windows Version - " + Environment.OSVersion.VersionString + "*********");
+            
+        }
+
+        private static void RollLogFileIfNeeded(System.Object source, ElapsedEventArgs e)
+        {
+            if (logger != null)
+            {
+                try
+                {
+                    FileInfo f = new FileInfo(pathOfLogFile);
+                    // Adding 0.0F turns the long length into a float so the MB division below is
+                    // not done in whole numbers; 7340032 bytes gives b = 7.0, which rolls.
+                    float a = f.Length + 0.0F;
+
+                    float b = a / 1048576F;
+
+
+                    if (b > 5d)
+                    {
+                        // Both Log and LogError return early while this is set, so entries from
+                        // other threads are dropped rather than written to the writer being
+                        // closed.
+                        isRolling = true;
+                        try
+                        {
+                            logger.Close();
+                            string parentDir = Directory.GetParent(pathOfLogFile).ToString();
+                            string fileNameWithoutExt =
+                            Path.GetFileNameWithoutExtension(pathOfLogFile);
+
+                            // The minute-level stamp keeps archive names distinct unless two rolls
+                            // happen within the same minute.
+                            parentDir = parentDir + "//" + fileNameWithoutExt + "-rolled-at-" +
+                                            DateTime.Now.ToString("MM_dd_yyyy_HH_mm") + ".log";
+
+                            File.Move(pathOfLogFile, parentDir);
+                        }
+                        catch
+                        {
+                            //HERE IN ROLLING IF WE TRY TO ARCHIVE FILE AND RENAME AND THERE WAS EXCEPTION WE DRONP THE FILE WITHOUT ROLLING IT
+                            //BECAUSE SOME PROGRAMME IS HOLDING THE FILE         
+                        }
+
+                        // Reached even when the move failed, so logging then goes on in the same
+                        // file opened again in append mode.
+                        logger = null;
+
+                        createNewFile();
+
+                        // Cleared before the messages below, otherwise they would be dropped by
+                        // the isRolling check.
+                        isRolling = false;
+                        Log("***********Rolled log file and created new one***********");
+                        logInitMesage();
+
+
+                        try
+                        {
+                            removeOldLogFiles();
+                        }
+
+                        catch (Exception ex)
+                        {
+                            Log(ex.StackTrace);
+                        }
+
+
+                    }
+
+                }
+                catch (Exception)
+                {
+                }
+
+            }
+        }
+
+        private static void removeOldLogFiles()
+        {
+            Log("Logger: starting to remove old files..");
+            DirectoryInfo hdDirectoryInWhichToSearch = new DirectoryInfo(Directory.GetParent(pathOfLogFile).ToString());
+            string globString = "bclog*.log";
+
+            FileInfo[] filesInDir = hdDirectoryInWhichToSearch.GetFiles(globString).OrderBy(p => p.LastWriteTime).ToArray();
+
+            // Keeps the five newest files matching bclog*.log, and the live file counts as one of
+            // them. The list is sorted oldest first, so with 8 files the first 3 are deleted.
+            if (filesInDir.Length > 5)
+            {
+                int numberOfRecordsToCutOut = filesInDir.Length - 5;
+                FileInfo[] toRemove = new FileInfo[numberOfRecordsToCutOut];
+                Array.Copy(filesInDir, 0, toRemove, 0, numberOfRecordsToCutOut);
+
+                foreach (FileInfo f in toRemove)
+                {
+                    Console.WriteLine("Logger: deleting old rolled log - " + f.Name + " Date: "+f.CreationTime.ToString() +" LW: "+f.LastWriteTime.ToString());
+                    try
+                    {
+                        f.Delete();
+                    }catch(Exception e)
+                    {
+                        Console.WriteLine("Logger: can't delete old rolled log (" + f.Name + ") reason - " + e.Message);
+                    }
+                }
+            }
+        }
+
+        public static void LogError(string toLog)
+        {
+            try
+            {
+                if (isRolling)
+                    return;
+
+                // Before initLoggerWithLogFilePath runs, logger is null; the exception is
+                // swallowed and the entry is lost.
+                logger.WriteLine(Thread.CurrentThread.Name + " " + DateTime.Now.ToString() + " : " + toLog);
+                logger.Flush();
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        public static void Log(string toLog)
+        {
+
+            try
+            {
+                if (isRolling)
+                    return;
+               
+               if(loggingEnabled!=null && loggingEnabled.Equals("0"))
+               return;
+
+               logger.WriteLine(Thread.CurrentThread.Name + " " + DateTime.Now.ToString() + " : " + toLog);
+               logger.Flush();              
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace BridgeChecker
+{
+    /// <summary>
+    /// PasswordUtil Class to generate the SHA-1 Hash Code for the given string.
+    /// </summary>
+    public class PasswordUtil
+    {
+        /// <summary>
+        /// This Method Hashes the given string.
+        /// </summary>
+        /// <param name="str">Input string which has to hashed.</param>
+        /// <returns>Returns the SHA-1 Hash code in String format.</returns>
+        public String hashCode(String str)
+        {
+            var myString = new ASCIIEncoding().GetBytes(str);
+            var hashString = new SHA1CryptoServiceProvider();
+            String myStringHash = BitConverter.ToString(hashString.ComputeHash(myString)).Replace("-", "");
+            return myStringHash;
+        }
+    }
+}
