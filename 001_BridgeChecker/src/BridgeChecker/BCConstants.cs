@@ -125,5 +125,14 @@ namespace BridgeChecker
         public static string DEBUG_LOGGING_ENABLED = "DEBUG_LOGGING_ENABLED";
         public static string DISABLE_DEBUG_LOGGING = "DISABLE_DEBUG_LOGGING";
         #endregion
+
+        /// <summary>
+        /// Activation failures that LexLicenseCheck.ActivateProductNew reports as statusCode.
+        /// </summary>
+        public enum ACTIVATION_CODES
+        {
+            AP_KeyRegisteredOnAnotherComputer = -100,
+            AP_KeyDoesnotExists = -101
+        }
     }
 }

@@ -10,8 +10,6 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Collections;
-using bridgechecker_unified_service;
-using BridgeChecker.Common;
 using System.Configuration;
 using System.Data.OleDb;
 using System.Xml;
@@ -47,7 +45,7 @@ namespace BridgeChecker
         public bool removeStation = false;
 
         public bool ISrunning = false;
-        BridgeChecker.BridgeCheckerService.AdapterInfo obj = new BridgeChecker.BridgeCheckerService.AdapterInfo();
+        BridgeCheckerService.AdapterInfo obj = new BridgeCheckerService.AdapterInfo();
         CommonAdapterInfo obj1 = new CommonAdapterInfo();
         public static string pathOfTempFile = pathOfAppDataFolder + "\\inputparams.txt";
         public string Finout = "";

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Data.OleDb;
 using System.ServiceProcess;
-using System.Data.SqlClient;
 using System.Windows.Forms.Design;
 using System.Diagnostics;
 using System.ComponentModel.Design;
