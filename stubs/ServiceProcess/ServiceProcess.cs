@@ -2,9 +2,11 @@
 // provide in working form. Services are kept in the folder named by the environment variable
 // BC_SERVICE_DIR (default: bc-services in the temporary folder): ServiceInstaller.Install records
 // "<name>.service" with the service's program; ServiceController.Start runs that program with
-// mono; ServiceBase.Run calls OnStart, records "<name>.run" (process id and the loopback port it
+// mono (its output going to "<name>.out"); ServiceBase.Run calls OnStart, records "<name>.run" (process id and the loopback port it
 // listens on) and hands each command that ServiceController.ExecuteCommand or Stop sends to
 // OnCustomCommand or OnStop. Status is Running while that process lives.
+// Mono's System.Configuration.Install.Installer does nothing in Install, Commit and Uninstall,
+// so ServiceInstaller raises the installer events itself, as the framework's Installer does.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -96,6 +98,7 @@ namespace System.ServiceProcess
         /// </summary>
         public override void Install(IDictionary stateSaver)
         {
+            OnBeforeInstall(stateSaver);
             base.Install(stateSaver);
             string program = Context != null ? Context.Parameters["assemblypath"] : null;
             if (string.IsNullOrEmpty(program))
@@ -103,6 +106,14 @@ namespace System.ServiceProcess
                 program = GetType().Assembly.Location;
             }
             File.WriteAllText(ServiceRegistry.ProgramFile(ServiceName), program);
+            OnAfterInstall(stateSaver);
+        }
+
+        public override void Commit(IDictionary savedState)
+        {
+            OnCommitting(savedState);
+            base.Commit(savedState);
+            OnCommitted(savedState);
         }
 
         /// <summary>
@@ -110,7 +121,9 @@ namespace System.ServiceProcess
         /// </summary>
         public override void Uninstall(IDictionary savedState)
         {
+            OnBeforeUninstall(savedState);
             base.Uninstall(savedState);
+            OnAfterUninstall(savedState);
             if (ServiceRegistry.RunningPort(ServiceName) != 0)
             {
                 ServiceRegistry.Send(ServiceName, "stop");
@@ -148,7 +161,10 @@ namespace System.ServiceProcess
             {
                 throw new InvalidOperationException("An instance of the service is already running.");
             }
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + File.ReadAllText(programFile).Trim() + "\"");
+            // Like a Windows service, it has no console: its output goes to "<name>.out".
+            string outFile = Path.Combine(ServiceRegistry.Folder, serviceName + ".out");
+            ProcessStartInfo start = new ProcessStartInfo("/bin/sh", "-c 'exec mono \"$0\" </dev/null >>\"$1\" 2>&1' \""
+                + File.ReadAllText(programFile).Trim() + "\" \"" + outFile + "\"");
             start.UseShellExecute = false;
             Process.Start(start);
         }

@@ -36,6 +36,8 @@ namespace BridgeChecker
         private static bool LoggingEnaled1 = true;
         private System.Timers.Timer serverCaller = new System.Timers.Timer();
         private CryptorEngine CE = new CryptorEngine();
+        // This process's app settings, writable in memory as the framework's are (Mono's are read-only).
+        private static System.Collections.Specialized.NameValueCollection appSettings = new System.Collections.Specialized.NameValueCollection(ConfigurationSettings.AppSettings);
 
         public bool CheckForServer = true;
         public string response = "";
@@ -420,18 +422,18 @@ namespace BridgeChecker
         {
             if (variable)
             {
-                ConfigurationSettings.AppSettings.Set("alldisabled", "1");
+                appSettings.Set("alldisabled", "1");
             }
             else if (!variable)
             {
-                ConfigurationSettings.AppSettings.Set("alldisabled", "0");
+                appSettings.Set("alldisabled", "0");
             }
         }
         public void setConfigPassword(string variable)
         {
             if (!string.IsNullOrEmpty(variable))
             {
-                ConfigurationSettings.AppSettings.Set("password", variable);
+                appSettings.Set("password", variable);
             }
         }
 
@@ -487,14 +489,14 @@ namespace BridgeChecker
                             }
                         }
                         if (string.IsNullOrEmpty(pwdstr)) { pwdstr = "123"; }
-                        ConfigurationSettings.AppSettings.Set("password", pwdstr);
+                        appSettings.Set("password", pwdstr);
                     }
                     else
                     {
-                        pwdstr = ConfigurationSettings.AppSettings.Get("password");
+                        pwdstr = appSettings.Get("password");
                     }
                     if (string.IsNullOrEmpty(pwdstr)) { pwdstr = "123"; }
-                    ConfigurationSettings.AppSettings.Set("password", pwdstr);
+                    appSettings.Set("password", pwdstr);
 
                 //Creating the XML document
                 XmlDocument doc = new XmlDocument();
@@ -990,7 +992,7 @@ namespace BridgeChecker
                     if ("removeStation".Equals(node.Attributes["name"].Value))
                     {
                         removeStation = true;
-                        string pwd = ConfigurationSettings.AppSettings.Get("password");
+                        string pwd = appSettings.Get("password");
                         PasswordUtil pwdUtil = new PasswordUtil();
                         string hashedPWD = pwdUtil.hashCode(pwd);
                         string sqlQuery = "UPDATE AdminPasswordTable SET AdminPWD='" + hashedPWD + "'";
@@ -1038,7 +1040,7 @@ namespace BridgeChecker
                             if ("value".Equals(node1.Name) && !string.IsNullOrEmpty(node1.InnerText))
                             {
                                 PasswordUtil pwdUtil = new PasswordUtil();
-                                ConfigurationSettings.AppSettings.Set("password", node1.InnerText);
+                                appSettings.Set("password", node1.InnerText);
                                 string hashedPWD = pwdUtil.hashCode(node1.InnerText);
                                 string sqlQuery = "UPDATE AdminPasswordTable SET AdminPWD='" + hashedPWD + "'";
                                 BCDBUtils dbutils = new BCDBUtils();

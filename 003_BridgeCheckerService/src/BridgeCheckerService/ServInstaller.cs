@@ -34,7 +34,7 @@ namespace BridgeCheckerService
 
         public ServInstaller()
         {
-
+            ServiceName = "BridgeCheckerservice";
         }
         private string desktopFolder = "";
 
