@@ -1242,9 +1242,8 @@ namespace BridgeChecker
 
             } else
             {
-                // Only the stored value is lower-cased, so a current version string holding
-                // upper-case letters never matches and triggers a rebuild on every call.
-                if (!currentWindowVersion.ToLower().Equals ( systemVersionano))
+                // Both versions are lower-cased, so only a change of the version text rebuilds.
+                if (!currentWindowVersion.ToLower().Equals ( systemVersionano.ToLower()))
                 {
                     Logger.Log("");
                     Logger.Log("********************************************");
