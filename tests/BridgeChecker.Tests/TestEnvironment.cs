@@ -20,6 +20,16 @@ namespace BridgeChecker.Tests
         protected readonly string TempDir = Path.Combine(Path.GetTempPath(), "bc-test-" + Guid.NewGuid().ToString("N"));
         protected readonly string MachineFile;
 
+        /// <summary>
+        /// The log of the code that runs inside the test process (Logger writes to one file a process).
+        /// </summary>
+        protected static readonly string TestLog = Path.Combine(Path.GetTempPath(), "bc-tests-" + Guid.NewGuid().ToString("N") + ".log");
+
+        static TestEnvironment()
+        {
+            Logger.initLoggerWithLogFilePath(TestLog);
+        }
+
         protected TestEnvironment()
         {
             Directory.CreateDirectory(TempDir);
