@@ -46,8 +46,7 @@ namespace BridgeChecker
          */
         public static void UpdateOrInsertSystemAdapterInPredefinedAdapterList(BCNetworkAdapter adp)
         {
-            // The cache may be stale here because this method does not request a reload after
-            // inserting.
+            // The cache is reloaded on the next lookup, so it holds what this method writes.
             BCNetworkAdapter existingAdapter = GetAdapterByName(adp.AdapterName);
 
             BCDBUtils dbUtils = new BCDBUtils();
@@ -76,6 +75,7 @@ namespace BridgeChecker
             finally
             {
                 dbUtils.ReleaseDBConnection();
+                reInitCache = true;
             }
         }
 
