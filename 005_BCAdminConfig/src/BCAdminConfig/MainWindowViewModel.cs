@@ -347,6 +347,7 @@ namespace BCAdminConfig
                 {
                     Logger.Log("Updating adapter as: " + adapter.ToString());
                     ManageSystemAdaptersUtils.UpdatedAdapterCategoryAndType(adapter);
+                    ManageSystemAdaptersUtils.UpdatedAdapterOrderInDBForAdapter(adapter.AdapterName, adapter.DeviceID, adapter.Order);
                     BCManagePredefinedAdaptersDBUtil.UpdateOrInsertSystemAdapterInPredefinedAdapterList(adapter);
                 }
                 // IS_ADAPTERS_UPDATED goes first. ADAPTER_CHANGED follows one second later on a
