@@ -70,7 +70,7 @@ namespace BridgeChecker.Tests
         public void PasswordAndWhitelistComeFromAUrl()
         {
             HttpListener listener = new HttpListener();
-            string prefix = "http://127.0.0.1:" + (18400 + System.Environment.TickCount % 500) + "/";
+            string prefix = "http://127.0.0.1:" + FreePort() + "/";
             listener.Prefixes.Add(prefix);
             listener.Start();
             Thread serving = new Thread(() =>

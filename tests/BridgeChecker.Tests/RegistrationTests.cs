@@ -1,7 +1,5 @@
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace BridgeChecker.Tests
@@ -12,15 +10,6 @@ namespace BridgeChecker.Tests
         private readonly int port = FreePort();
         private readonly BCManager manager = new BCManager();
         private Process server;
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>
         /// Starts the management server stand-in with a configuration of one profile, P100/K100.

@@ -117,6 +117,15 @@ namespace BridgeChecker.Tests
             }
         }
 
+        protected static int FreePort()
+        {
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         protected static void WaitFor(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
