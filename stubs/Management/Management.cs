@@ -162,11 +162,6 @@ namespace System.Management
             this.instances = instances;
         }
 
-        public int Count
-        {
-            get { return instances.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return instances.GetEnumerator();
