@@ -51,19 +51,20 @@ namespace BridgeChecker
         /// </summary>
         public static void retryForActivationIfNeeded()
         {
-            string key = BCDBUtils.GetAppSettingsFor(BCConstants.LICENSE_KEY);
-            if (!"1".Equals(BCDBUtils.GetAppSettingsFor(BCConstants.ACTIVATE_LICENSE_UPON_LAUNCH)) || string.IsNullOrEmpty(key))
+            BCDBUtils dbUtils = new BCDBUtils();
+            Hashtable settings = dbUtils.GetBCAppSettings();
+            string key = (string)settings[BCConstants.LICENSE_KEY];
+            if (!"1".Equals(settings[BCConstants.ACTIVATE_LICENSE_UPON_LAUNCH]) || string.IsNullOrEmpty(key))
             {
                 return;
             }
             int attempts;
-            int.TryParse(BCDBUtils.GetAppSettingsFor(BCConstants.LICENSE_KEY_ACTIVATION_RETRY_COUNT), out attempts);
+            int.TryParse((string)settings[BCConstants.LICENSE_KEY_ACTIVATION_RETRY_COUNT], out attempts);
             if (attempts >= MAX_ACTIVATION_RETRIES)
             {
                 Logger.Log("LexLicenseCheck: stored licence key was tried " + attempts + " times, no more retries.");
                 return;
             }
-            BCDBUtils dbUtils = new BCDBUtils();
             dbUtils.SavePropertyInBCSetting(BCConstants.LICENSE_KEY_ACTIVATION_RETRY_COUNT, (attempts + 1).ToString());
             Logger.Log("LexLicenseCheck: activating with the stored licence key, attempt " + (attempts + 1));
 
