@@ -37,7 +37,8 @@ namespace BridgeChecker.Tests
             Assert.Equal("0", BCUtils.ConvertTrueFalseToBinary(false));
             Assert.Equal("1", BCUtils.ConvertTrueFalseToBinary("1"));
             Assert.Equal("1", BCUtils.ConvertTrueFalseToBinary("True"));
-            Assert.Equal("0", BCUtils.ConvertTrueFalseToBinary("disable"));
+            Assert.Equal("0", BCUtils.ConvertTrueFalseToBinary("False"));
+            Assert.Equal(BCConstants.USB_ADAPTER_ACTION_DISABLE, BCUtils.ConvertTrueFalseToBinary(BCConstants.USB_ADAPTER_ACTION_DISABLE));
             Assert.True(BCUtils.ConvertStringToBoolean("1"));
             Assert.False(BCUtils.ConvertStringToBoolean("0"));
         }

@@ -151,10 +151,19 @@ namespace BridgeChecker
 
         /// <summary>
         /// A rule value as stored, "1" or "0"; a value bound from a check box may be "True"/"False".
+        /// Any other value, such as the USB action "disable" or "whitelist", is stored unchanged.
         /// </summary>
         public static string ConvertTrueFalseToBinary(string value)
         {
-            return ConvertTrueFalseToBinary("1".Equals(value) || "true".Equals(value, StringComparison.OrdinalIgnoreCase));
+            if ("1".Equals(value) || "true".Equals(value, StringComparison.OrdinalIgnoreCase))
+            {
+                return "1";
+            }
+            if ("0".Equals(value) || "false".Equals(value, StringComparison.OrdinalIgnoreCase))
+            {
+                return "0";
+            }
+            return value;
         }
     }
 }
