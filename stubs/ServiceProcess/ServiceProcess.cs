@@ -7,6 +7,7 @@
 // OnCustomCommand or OnStop. Status is Running while that process lives.
 // Mono's System.Configuration.Install.Installer does nothing in Install, Commit and Uninstall,
 // so ServiceInstaller raises the installer events itself, as the framework's Installer does.
+// ServiceProcessInstaller only holds the account; on this host the service runs as the user.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -22,6 +23,11 @@ namespace System.ServiceProcess
     {
         Stopped = 1,
         Running = 4
+    }
+
+    public enum ServiceAccount
+    {
+        LocalSystem = 2
     }
 
     internal static class ServiceRegistry
@@ -130,6 +136,11 @@ namespace System.ServiceProcess
             }
             File.Delete(ServiceRegistry.ProgramFile(ServiceName));
         }
+    }
+
+    public class ServiceProcessInstaller : Installer
+    {
+        public ServiceAccount Account { get; set; }
     }
 
     public class ServiceController : IDisposable
