@@ -87,7 +87,10 @@ namespace BridgeChecker.Tests
                 using (AdminSettings settings = new AdminSettings())
                 {
                     settings.Show();
-                    CheckBox[] rules = Find<GroupBox>(settings, "rulesGroupBox").Controls[0].Controls.Cast<CheckBox>().ToArray();
+                    FlowLayoutPanel rulesPanel = Find<FlowLayoutPanel>(settings, "rulesPanel");
+                    CheckBox[] rules = rulesPanel.Controls.Cast<CheckBox>().ToArray();
+                    Assert.Equal(9, rules.Length);
+                    Assert.All(rules, rule => Assert.True(rulesPanel.ClientRectangle.Contains(rule.Bounds), rule.Text + " lies outside the rules panel"));
                     Assert.True(rules.Single(r => r.Text.StartsWith("Release the IP address")).Checked);
                     Assert.False(rules.Single(r => r.Text == "Make the wireless adapter primary").Checked);
 
@@ -142,16 +145,52 @@ namespace BridgeChecker.Tests
             }
         }
 
-        [Fact]
-        public void ExitAsksThePasswordAndEndsTheProgram()
+        private static T Field<T>(object owner, string name)
         {
-            MainForm.FormPassword = "Exit";
-            AdminPassword form = new AdminPassword();
-            form.Show();
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
 
-            EnterPassword(form, BCConstants.DEFAULT_PASSWORD);
+        [Fact]
+        public void TrayStartsHiddenBehindThePasswordWindowAndExitWithThePasswordEndsIt()
+        {
+            MethodInfo main = typeof(MainForm).Assembly.GetType("BridgeChecker.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            MainForm mainForm = null;
+            bool passwordWindowShown = false, mainFormVisibleAfterIt = true, timedOut = false;
+            int ticksSinceCancel = 0;
+            Stopwatch watch = Stopwatch.StartNew();
+            Timer script = new Timer { Interval = 100 };
+            script.Tick += (s, e) =>
+            {
+                mainForm = mainForm ?? Application.OpenForms.OfType<MainForm>().FirstOrDefault();
+                AdminPassword password = mainForm == null ? null : Field<AdminPassword>(mainForm, "myAdminPassword");
+                if (!passwordWindowShown && password != null && password.Visible)
+                {
+                    passwordWindowShown = true;
+                    Find<Button>(password, "cancelButton").PerformClick();
+                }
+                else if (passwordWindowShown && ++ticksSinceCancel == 10)
+                {
+                    mainFormVisibleAfterIt = mainForm.Visible;
+                    Field<ToolStripMenuItem>(mainForm, "exitToolStripMenuItem").PerformClick();
+                    EnterPassword(password, BCConstants.DEFAULT_PASSWORD);
+                }
+                else if (watch.Elapsed > TimeSpan.FromSeconds(30))
+                {
+                    // The program did not end: end its loop so that the test fails instead of hanging.
+                    script.Stop();
+                    timedOut = true;
+                    mainForm.Close();
+                    Application.ExitThread();
+                }
+            };
+            script.Start();
 
-            Assert.Empty(Application.OpenForms);
+            main.Invoke(null, null);
+
+            script.Stop();
+            Assert.True(passwordWindowShown);
+            Assert.False(mainFormVisibleAfterIt);
+            Assert.False(timedOut, "Exit with the password did not end Application.Run");
         }
     }
 }

@@ -84,9 +84,10 @@ namespace BridgeChecker
             // 
             // rulesPanel
             // 
-            this.rulesPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.rulesPanel.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
+            this.rulesPanel.Location = new System.Drawing.Point(6, 19);
             this.rulesPanel.Name = "rulesPanel";
+            this.rulesPanel.Size = new System.Drawing.Size(648, 215);
             // 
             // usbActionLabel
             // 

@@ -13,7 +13,13 @@ namespace BridgeChecker
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new MainForm());
+            MainForm mainForm = new MainForm();
+            // The tray icon is the only entry point: Run shows the form once Load returns, and
+            // Load recreates the handle when it changes ShowInTaskbar, so the form is kept out of
+            // the taskbar from the start and hidden as soon as it is shown.
+            mainForm.ShowInTaskbar = false;
+            mainForm.Shown += (sender, e) => mainForm.Hide();
+            Application.Run(mainForm);
         }
     }
 }
