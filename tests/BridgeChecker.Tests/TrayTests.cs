@@ -179,7 +179,7 @@ namespace BridgeChecker.Tests
                     // The program did not end: end its loop so that the test fails instead of hanging.
                     script.Stop();
                     timedOut = true;
-                    mainForm.Close();
+                    mainForm?.Close();
                     Application.ExitThread();
                 }
             };
