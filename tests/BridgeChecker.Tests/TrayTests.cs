@@ -17,6 +17,11 @@ namespace BridgeChecker.Tests
             return (T)form.Controls.Find(name, true).Single();
         }
 
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         /// <summary>
         /// Runs the action while answering each message box it shows; returns the last message.
         /// </summary>
@@ -28,7 +33,7 @@ namespace BridgeChecker.Tests
             {
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                 {
-                    message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                    message = Field<string>(box, "msgbox_text");
                     box.Close();
                 }
             };
@@ -143,11 +148,6 @@ namespace BridgeChecker.Tests
                 Assert.Equal("Not Registered", Find<Label>(dialog, "registrationInfoLabel").Text);
                 Assert.Equal("", Scalar("select ownName from LicenseTable"));
             }
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         [Fact]
