@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace BridgeChecker.Tests
@@ -17,6 +18,12 @@ namespace BridgeChecker.Tests
         [Fact]
         public void InsertSystemAdaptersSortsEachAdapterByTheRules()
         {
+            // A wireless connection whose device names no type and no manufacturer.
+            XDocument machine = XDocument.Load(MachineFile);
+            machine.Root.Add(new XElement("Win32_NetworkAdapter", new XAttribute("Name", "Killer AX1650x 160MHz"), new XAttribute("NetConnectionID", "Wireless Network Connection 2"),
+                new XAttribute("PNPDeviceID", "PCI\\VEN_8086&DEV_2723\\9"), new XAttribute("DeviceID", "9"), new XAttribute("NetConnectionStatus", "7")));
+            machine.Save(MachineFile);
+
             ManageSystemAdaptersUtils.InsertSystemAdaptersInDB();
 
             Assert.Equal("Primary", Category(Wired));
@@ -26,8 +33,9 @@ namespace BridgeChecker.Tests
             Assert.Equal("Primary", Category("Realtek USB Ethernet Controller"));
             Assert.Equal("Third", Category("Agere Systems HDA Soft Data Fax"));
             Assert.Equal("Disable", Category("Conexant USB Modem"));
+            Assert.Equal("Secondary", Category("Killer AX1650x 160MHz"));
             Assert.Null(Category("WAN Miniport (IP)"));
-            Assert.Equal(7, BCDBUtils.GetAllPredefinedAdapters().Count);
+            Assert.Equal(8, BCDBUtils.GetAllPredefinedAdapters().Count);
         }
 
         [Fact]

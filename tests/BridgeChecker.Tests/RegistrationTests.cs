@@ -98,6 +98,20 @@ namespace BridgeChecker.Tests
         }
 
         [Fact]
+        public void SavingThePasswordKeepsTheSavedProfile()
+        {
+            manager.SaveTotxtfile("P100-http://127.0.0.1:" + port, "K100");
+            manager.savePWD("secret");
+
+            BCManager reread = new BCManager();
+            reread.initializeServerSettings();
+
+            Assert.Equal("P100", reread.profileid);
+            Assert.Equal("K100", reread.pkey);
+            Assert.Equal("http://127.0.0.1:" + port, reread.serverhost);
+        }
+
+        [Fact]
         public void StatusIsSerializedAndReadBack()
         {
             manager.createSerialize("Will send request shortly...", true, false, true, "uid-1");

@@ -35,6 +35,17 @@ namespace BridgeChecker.Tests
         }
 
         [Fact]
+        public void AFailedReadReachesTheCallerAndFreesTheConnection()
+        {
+            BCDBUtils db = new BCDBUtils();
+            Assert.ThrowsAny<Exception>(() => db.ExecuteSelectQuery("select * from NoSuchTable"));
+
+            db.SavePropertyInBCSetting("OS_VERSION", "one");
+
+            Assert.Equal("one", BCDBUtils.GetAppSettingsFor("OS_VERSION"));
+        }
+
+        [Fact]
         public void LoadBCSettingsReadsEveryRule()
         {
             new BCDBUtils().ExecuteUpdateQuery("update BCMode_Settings set PROPERTY_VALUE = '1'");
@@ -70,6 +81,18 @@ namespace BridgeChecker.Tests
             Assert.Equal("Wireless,Disable", adapters["VPN Two"].AdapterType + "," + adapters["VPN Two"].AdapterCategory);
             Assert.True(BCManagePredefinedAdaptersDBUtil.GetAdapterByName("Card").IsPhysical);
             Assert.Contains("Card,Wired,Primary", BCManagePredefinedAdaptersDBUtil.GetCSVOfPredefinedAdapters());
+        }
+
+        [Fact]
+        public void PredefinedListIsReadAgainAfterAFailedRead()
+        {
+            new BCDBUtils().InsertAllWhitelistAdapters(new[] { "VPN One" });
+            string aside = BCDBUtils.pathOfDB + ".aside";
+            System.IO.File.Move(BCDBUtils.pathOfDB, aside);
+            Assert.ThrowsAny<Exception>(() => BCManagePredefinedAdaptersDBUtil.GetAdapterByName("VPN One"));
+            System.IO.File.Move(aside, BCDBUtils.pathOfDB);
+
+            Assert.Equal("Whitelist", BCManagePredefinedAdaptersDBUtil.GetAdapterByName("VPN One").AdapterCategory);
         }
 
         [Fact]

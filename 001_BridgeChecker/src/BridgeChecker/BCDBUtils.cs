@@ -242,11 +242,12 @@ namespace BridgeChecker
             }
             catch (Exception pEx)
             {
-                // On failure the message goes to a file beside the DB and null is returned, so
-                // callers reading the result throw NullReferenceException.
+                // On failure the message goes to a file beside the DB, the connection is released
+                // and the error reaches the caller, as in ExecuteUpdateQuery.
+                ReleaseDBConnection();
                 System.IO.File.WriteAllText(pathOfAppDataFolder + "\\pathdbex.txt", "Exception - " + pEx.Message);
+                throw;
             }
-            return null;
 
         }
 
@@ -347,22 +348,26 @@ namespace BridgeChecker
             OleDbDataReader resultReader = ExecuteSelectQuery("select * from BC_Settings");
             Hashtable result = new Hashtable();
 
-            // A failed select returns null here, so this throws instead of returning an empty
-            // table.
-            while (resultReader.Read())
+            // A failed select throws here instead of returning an empty table.
+            try
             {
-                int ord = resultReader.GetOrdinal("prop_name");
-                string name = (String)resultReader.GetValue(ord);
+                while (resultReader.Read())
+                {
+                    int ord = resultReader.GetOrdinal("prop_name");
+                    string name = (String)resultReader.GetValue(ord);
 
-                ord = resultReader.GetOrdinal("prop_value");
-                string value = (String)resultReader.GetValue(ord);
+                    ord = resultReader.GetOrdinal("prop_value");
+                    string value = (String)resultReader.GetValue(ord);
 
-                // Hashtable.Add throws on a duplicate prop_name, so prop_name must stay unique in
-                // BC_Settings.
-                result.Add(name, value);
+                    // Hashtable.Add throws on a duplicate prop_name, so prop_name must stay unique in
+                    // BC_Settings.
+                    result.Add(name, value);
+                }
             }
-
-            ReleaseDBConnection();
+            finally
+            {
+                ReleaseDBConnection();
+            }
 
             return result;
         }
@@ -383,6 +388,7 @@ namespace BridgeChecker
             catch (Exception pEx)
             {
                 Logger.LogError(pEx.ToString());
+                throw;
             }
         }
 

@@ -127,7 +127,7 @@ namespace BridgeChecker
             try
             {
                 // The old cache is replaced before reading, so a failed read leaves a partial or
-                // empty table.
+                // empty table until the next lookup reads it again.
                 predefinedAdapterListCache = new Hashtable();
                 conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pathOfDB + ";Jet OLEDB:Database Password=Password;");
                 conn.Open();
@@ -161,6 +161,9 @@ namespace BridgeChecker
 
                 }
 
+                // Set only once every row is read, so a failed read is tried again at the next
+                // lookup instead of serving a partial table.
+                reInitCache = false;
 
             }
             catch (Exception pEx)
@@ -173,9 +176,6 @@ namespace BridgeChecker
                 {
                     conn.Close();
                 }
-                // Set even on failure, so after an exception the partial cache is served until
-                // ReInitPredefinedAdapterList is called.
-                reInitCache = false;
             }
         }
 

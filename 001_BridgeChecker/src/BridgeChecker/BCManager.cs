@@ -287,8 +287,14 @@ namespace BridgeChecker
                     System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker");
                 }
 
+                // The other settings in the file are written back, so only the password line changes.
+                string[] otherLines = File.Exists(pathOfConfigFile) ? File.ReadAllLines(pathOfConfigFile).Where(line => !line.StartsWith("passW=")).ToArray() : new string[0];
                 TextWriter tw = new StreamWriter(pathOfConfigFile);
 
+                foreach (string line in otherLines)
+                {
+                    tw.WriteLine(line);
+                }
                 tw.WriteLine("passW=" + encryptedPwd);
                 tw.Close();
 
@@ -343,8 +349,9 @@ namespace BridgeChecker
                 {
                     addp = true;
                 }
-                profileid = profileForDB;
-                pkey = profileKeyForDB;
+                // The plain values, as initializeServerSettings reads them back from the file.
+                profileid = profileId.Split('-')[0];
+                pkey = profileK;
                 tw.WriteLine("stationid=" + sHostL);
 
                 tw.WriteLine("serverhost=" + serverhost);
@@ -371,7 +378,7 @@ namespace BridgeChecker
                 String devicid = "";
                 foreach (String tempkey in keys)
                 {
-                    if (tempkey.Equals("DeviceId"))
+                    if (tempkey.Equals("DeviceId", StringComparison.OrdinalIgnoreCase))
                     {
                         devicid = rkey.GetValue(tempkey).ToString();
                         break;
@@ -607,7 +614,9 @@ namespace BridgeChecker
             }
             catch (Exception ex)
             {
-                return ex.Message;
+                // No request is sent on an empty one, as for an IOException above.
+                Logger.LogError("Unable to create client request: " + ex.Message);
+                return "";
             }
         }
         #endregion
@@ -853,7 +862,7 @@ namespace BridgeChecker
                     {
                         postData = "";
                     }
-                    byte[] byteArray = System.Text.Encoding.GetEncoding(1252).GetBytes(postData);
+                    byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(postData);
                     request.ContentLength = byteArray.Length;
                     using (var requestStream = request.GetRequestStream())
                     {
@@ -881,7 +890,7 @@ namespace BridgeChecker
                 catch (System.Exception ex)
                 {
 
-                    if (ex.Message.ToLower().IndexOf("unable to connect") > 0)
+                    if (ex.Message.ToLower().IndexOf("unable to connect") >= 0)
                     {
                         isConnected = false;
                     }
@@ -1406,9 +1415,10 @@ namespace BridgeChecker
                 }
                 XmlSerializer xMls = new XmlSerializer(typeof(string));
 
-                Stream file = new FileStream(pathofSer, FileMode.CreateNew);
-                xMls.Serialize(file, FinishtoSer);
-                file.Close();
+                using (Stream file = new FileStream(pathofSer, FileMode.CreateNew))
+                {
+                    xMls.Serialize(file, FinishtoSer);
+                }
                 return Finout;
             }
 
@@ -1441,14 +1451,11 @@ namespace BridgeChecker
 
                 XmlSerializer xMl = new XmlSerializer(typeof(string));
 
-                Stream file = new FileStream(path, FileMode.Open, FileAccess.Read);
-
-
-
-                
-                
-                string FinishToRead = (string)xMl.Deserialize(file);
-                file.Close();
+                string FinishToRead;
+                using (Stream file = new FileStream(path, FileMode.Open, FileAccess.Read))
+                {
+                    FinishToRead = (string)xMl.Deserialize(file);
+                }
                 string[] d1 = FinishToRead.Split(';');
                 foreach (var d in d1)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Timers;
 
@@ -9,7 +10,8 @@ namespace BridgeChecker
     /// <summary>
     /// Static file logger: one shared writer for the process. Log output is suppressed when the
     /// stored debug setting is "0", LogError output is not, and an hourly timer archives the file
-    /// once it passes 5 MB.
+    /// once it passes 5 MB. Writing and rolling are synchronized on the class, so one thread's
+    /// entry never meets another's or the writer being replaced.
     /// </summary>
     public class Logger
     {
@@ -86,6 +88,7 @@ namespace BridgeChecker
             
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void RollLogFileIfNeeded(System.Object source, ElapsedEventArgs e)
         {
             if (logger != null)
@@ -102,9 +105,8 @@ namespace BridgeChecker
 
                     if (b > 5d)
                     {
-                        // Both Log and LogError return early while this is set, so entries from
-                        // other threads are dropped rather than written to the writer being
-                        // closed.
+                        // Log and LogError wait for the roll to end, so only this thread's own
+                        // calls see the flag set.
                         isRolling = true;
                         try
                         {
@@ -130,11 +132,12 @@ namespace BridgeChecker
                         // file opened again in append mode.
                         logger = null;
 
+                        // Cleared before the file is opened again, so a failed open does not keep
+                        // it set; Log and LogError then open the file at their next call.
+                        isRolling = false;
+
                         createNewFile();
 
-                        // Cleared before the messages below, otherwise they would be dropped by
-                        // the isRolling check.
-                        isRolling = false;
                         Log("***********Rolled log file and created new one***********");
                         logInitMesage();
 
@@ -190,6 +193,7 @@ namespace BridgeChecker
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void LogError(string toLog)
         {
             try
@@ -197,8 +201,10 @@ namespace BridgeChecker
                 if (isRolling)
                     return;
 
-                // Before initLoggerWithLogFilePath runs, logger is null; the exception is
-                // swallowed and the entry is lost.
+                // Before initLoggerWithLogFilePath runs, there is no path to open; the exception
+                // is swallowed and the entry is lost.
+                if (logger == null)
+                    createNewFile();
                 logger.WriteLine(Thread.CurrentThread.Name + " " + DateTime.Now.ToString() + " : " + toLog);
                 logger.Flush();
             }
@@ -208,6 +214,7 @@ namespace BridgeChecker
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void Log(string toLog)
         {
 
@@ -218,6 +225,9 @@ namespace BridgeChecker
                
                if(loggingEnabled!=null && loggingEnabled.Equals("0"))
                return;
+
+               if (logger == null)
+                   createNewFile();
 
                logger.WriteLine(Thread.CurrentThread.Name + " " + DateTime.Now.ToString() + " : " + toLog);
                logger.Flush();              

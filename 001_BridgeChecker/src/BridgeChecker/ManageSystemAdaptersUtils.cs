@@ -119,11 +119,12 @@ namespace BridgeChecker
 
             Logger.Log("initSystemAdapters: Loading connected adapter list from app database");
             var localAdaptersList = new ArrayList();
+            OleDbDataReader myReader = null;
             try
             {
                 OleDbCommand myCommand = new OleDbCommand("SELECT * FROM BC_SYSTEM_ADAPTER_LIST ", myConnection);
 
-                OleDbDataReader myReader = myCommand.ExecuteReader();
+                myReader = myCommand.ExecuteReader();
 
                 while (myReader.Read())
                 {
@@ -189,6 +190,12 @@ namespace BridgeChecker
             }
             finally
             {
+                // The connection is shared with the instance's later commands, so the reader is
+                // closed here.
+                if (myReader != null)
+                {
+                    myReader.Close();
+                }
                 Logger.Log("initSystemAdapters: Loaded connected adapter list");
             }
         }
@@ -566,7 +573,7 @@ namespace BridgeChecker
                                     !string.IsNullOrEmpty(pnp) &&
                                     (
                                     pnp.IndexOf("ROOT\\") > -1 ||
-                                    Manufacturer.Equals("Microsoft"))
+                                    "Microsoft".Equals(Manufacturer))
                                    )
                                 {
                                     AdapterCategory = BCConstants.CATEGORY_DISABLE;
@@ -893,7 +900,7 @@ namespace BridgeChecker
                                     ! string.IsNullOrEmpty (pnp) &&
                                     (
                                     pnp.IndexOf("ROOT\\") > -1 ||
-                                    Manufacturer.Equals("Microsoft") ))
+                                    "Microsoft".Equals(Manufacturer) ))
                                 {
                                     AdapterCategory = BCConstants.CATEGORY_DISABLE;
                                     AdapterType = BCConstants.TYPE_WIRELESS;
