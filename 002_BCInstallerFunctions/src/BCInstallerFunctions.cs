@@ -105,8 +105,9 @@ namespace BCInstallerFunctions
                                     {
                                         var networkAdapter = BridgeChecker.BCUtils.GetNetworkAdapterInstance(adapterName, deviceID);
                                         // NetConnectionStatus 2 is treated as an adapter already
-                                        // on, so it is not enabled again.
-                                        if (!(networkAdapter != null && networkAdapter.NetConnectionStatus == 2))
+                                        // on, so it is not enabled again; an adapter not found is
+                                        // skipped.
+                                        if (networkAdapter != null && networkAdapter.NetConnectionStatus != 2)
                                         {
 
                                             try
@@ -285,11 +286,11 @@ namespace BCInstallerFunctions
                         sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(rulePrimaryDisable) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_PRIMARY_DISABLE_ENABLE_SECONDARY + "'";
                         obbj.ExecuteUpdateQuery(sql);
                         
-                        // rulePrimaryDisableLV is still null on this branch, so the string
-                        // concatenation writes an empty value for the leave-as-is rule when "0" is
-                        // given.
+                        // With "0" the leave-as-is rule is turned on, as a fresh install does, so
+                        // one of the two rules is always "1".
                         if (rulePrimaryDisable.Equals("0"))
                         {
+                            rulePrimaryDisableLV = "1";
                             sql = "update BCMode_Settings set PROPERTY_VALUE='" + rulePrimaryDisableLV + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS + "'";
                             obbj.ExecuteUpdateQuery(sql);
                         }
@@ -487,9 +488,9 @@ namespace BCInstallerFunctions
                 getValue = GetPropertyStringValue(msiHandle, "SHOW_ADAPTER_CONFIG_WINDOW");
                 if (!string.IsNullOrEmpty(getValue))
                 {
-                    // Converts the value only; an unparsable string throws and ends the whole
-                    // configuration through the outer catch.
-                    Convert.ToBoolean(getValue);
+                    // Converts the value only; "1"/"0" and "true"/"false" are all accepted, so the
+                    // value cannot end the configuration.
+                    BridgeChecker.BCUtils.ConvertTrueFalseToBinary(getValue);
                 }
 
                 //Install the management instrumentation..
@@ -673,9 +674,9 @@ namespace BCInstallerFunctions
                 }
                 else
                 {
-                    // Concat keeps names from both sources; ad may be null only when the file read
-                    // failed, in which case Concat throws and ends the caller's step.
-                    allWhitelistAdapters = allWhitelistAdapters.Concat(ad).ToArray();
+                    // Concat keeps names from both sources; ad is null when the file was empty or
+                    // could not be read, and then only the given names are kept.
+                    allWhitelistAdapters = allWhitelistAdapters.Concat(ad ?? new string[0]).ToArray();
                 }
             }
             else
@@ -821,7 +822,8 @@ namespace BCInstallerFunctions
                 string[] lines = data.Split('\n');
                 if (lines.Length >= 0)
                 {
-                    passwordLine = lines[0];
+                    // A file with Windows line endings leaves '\r' at the end of the line.
+                    passwordLine = lines[0].TrimEnd('\r');
                 }
                 else
                 {
@@ -894,7 +896,7 @@ namespace BCInstallerFunctions
         /// <summary>
         /// Reads a network file. The form "path,user,password" reads it under impersonation of that
         /// user; '#' in the user name stands for a space. Without both user and password the file
-        /// is read as the current user and only its first line is returned.
+        /// is read as the current user and its lines are returned joined by '\n'.
         /// </summary>
         private static string ReadDataFromIntranetURL(string filePath)
         {
@@ -937,7 +939,7 @@ namespace BCInstallerFunctions
                         string[] lines = System.IO.File.ReadAllLines(filePath);
                         if (lines.Length >= 0)
                         {
-                            strLine = lines[0];
+                            strLine = string.Join("\n", lines);
                         }
                     } else
                     {
@@ -999,11 +1001,11 @@ namespace BCInstallerFunctions
                         {
                             mywebRequest1.Proxy = proxy;
                         }
-                        HttpWebResponse myWebResponse1 = (HttpWebResponse)mywebRequest1.GetResponse();
-                        StreamReader readStream1 = new StreamReader(myWebResponse1.GetResponseStream());
-                        strLine = readStream1.ReadToEnd();
-                        readStream1.Close();
-                        myWebResponse1.Close();
+                        using (HttpWebResponse myWebResponse1 = (HttpWebResponse)mywebRequest1.GetResponse())
+                        using (StreamReader readStream1 = new StreamReader(myWebResponse1.GetResponseStream()))
+                        {
+                            strLine = readStream1.ReadToEnd();
+                        }
                     }
                     else
                     {
@@ -1012,11 +1014,11 @@ namespace BCInstallerFunctions
                         {
                             mywebRequest.Proxy = proxy;
                         }
-                        WebResponse myWebResponse = mywebRequest.GetResponse();
-                        StreamReader readStream = new StreamReader(myWebResponse.GetResponseStream());
-                        strLine = readStream.ReadToEnd();
-                        readStream.Close();
-                        myWebResponse.Close();
+                        using (WebResponse myWebResponse = mywebRequest.GetResponse())
+                        using (StreamReader readStream = new StreamReader(myWebResponse.GetResponseStream()))
+                        {
+                            strLine = readStream.ReadToEnd();
+                        }
                     }
                 }
                 catch (Exception e)
@@ -1032,14 +1034,18 @@ namespace BCInstallerFunctions
         /// Turns installer data of the form "KEY=value|KEY2=value2" into a dictionary. Each piece
         /// is split at its first '=', so a value may itself contain '='. Surrounding double quotes
         /// are trimmed from values: "PASSWORD=\"ab=c\"" gives key PASSWORD and value ab=c. A piece
-        /// with no '=' makes Substring throw, and a repeated key makes Add throw, so the input must
-        /// hold each key once.
+        /// with no '=', such as the empty one after a trailing '|', is skipped; a repeated key makes
+        /// Add throw, so the input must hold each key once.
         /// </summary>
         private static Dictionary<string, string> convertStringToDictionary(string input)
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             foreach (string keyValue in input.Split('|'))
             {
+                if (keyValue.IndexOf("=") < 0)
+                {
+                    continue;
+                }
                 string key = keyValue.Substring(0, keyValue.IndexOf("="));
                 string value = keyValue.Substring(keyValue.IndexOf("=") + 1);
                 if (value != null)
@@ -1212,16 +1218,16 @@ namespace BCInstallerFunctions
         private static void regesterAssambliy(string workingDir)
         {
 
-            String sysemDrive = "%systemdrive%";
+            String sysemDrive = Environment.ExpandEnvironmentVariables("%systemdrive%");
             String commandARg = "regasm";
-            commandARg = commandARg + " \"" + sysemDrive + "\\program files\\reference assemblies\\microsoft\\framework\\v3.5\\system.management.instrumentation.dll\"";
+            String assemblyPath = "\"" + sysemDrive + "\\program files\\reference assemblies\\microsoft\\framework\\v3.5\\system.management.instrumentation.dll\"";
             try
             {
                 Process process = new System.Diagnostics.Process();
                 process.StartInfo.Verb = "runas";
                 process.StartInfo.FileName = commandARg;
 
-                process.StartInfo.Arguments = " clean";
+                process.StartInfo.Arguments = assemblyPath + " clean";
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.UseShellExecute = false;

@@ -34,7 +34,7 @@ namespace BridgeChecker.Tests
         public void FreshInstallConfiguresFromThePropertiesWithDefaults()
         {
             Configure("PASSWORD=secret|WHITELIST_ADAPTER=VPN Box,Travel Router|PRIMARY_ADAPTER=" + Usb
-                + "|MAKE_WIRELESS_PRIMARY=1|PRIMARY_DISABLE_ENABLE_SECONDARY=2|USB_ADAPTER_ACTION=Whitelist");
+                + "|MAKE_WIRELESS_PRIMARY=1|PRIMARY_DISABLE_ENABLE_SECONDARY=2|USB_ADAPTER_ACTION=Whitelist|SHOW_ADAPTER_CONFIG_WINDOW=1|");
 
             Assert.Equal(Hash("secret"), BCDBUtils.GetAppPassword());
             Assert.Equal(new[] { "Cisco AnyConnect VPN Virtual Miniport Adapter", "Travel Router", "VPN Box" }, Whitelisted());
@@ -64,6 +64,17 @@ namespace BridgeChecker.Tests
             Assert.Equal(Hash("fromfile"), BCDBUtils.GetAppPassword());
             Assert.Contains("Travel Router", Whitelisted());
             Assert.Contains("VPN Box", Whitelisted());
+        }
+
+        [Fact]
+        public void GivenWhitelistNamesStayWhenTheWhitelistFileIsEmpty()
+        {
+            string whitelist = WriteFile("whitelist.txt", "");
+
+            Configure("PASSWORD=secret|WHITELIST_ADAPTER=VPN Box|WHITELIST_ADAPTERS_FILE_LOCATION=" + whitelist);
+
+            Assert.Contains("VPN Box", Whitelisted());
+            Assert.Equal(Hash("secret"), BCDBUtils.GetAppPassword());
         }
 
         [Fact]
@@ -104,6 +115,14 @@ namespace BridgeChecker.Tests
 
             Assert.Equal(Hash("fromshare"), BCDBUtils.GetAppPassword());
             Assert.Contains("Travel Router", Whitelisted());
+
+            WriteFile("password-windows.txt", Hash("fromwindows") + "\r\nsecond line\r\n");
+            WriteFile("whitelist-two.txt", "Dock Ethernet\nTravel Hotspot\n");
+            Configure("BC_INSTALL_IS_A_UPDATE=1|PASSWORD_FILE_PATH=" + share + "password-windows.txt,OFFICE#admin,pw|WHITELIST_ADAPTERS_FILE_LOCATION=" + share + "whitelist-two.txt");
+
+            Assert.Equal(Hash("fromwindows"), BCDBUtils.GetAppPassword());
+            Assert.Contains("Dock Ethernet", Whitelisted());
+            Assert.Contains("Travel Hotspot", Whitelisted());
         }
 
         [Fact]
@@ -112,10 +131,12 @@ namespace BridgeChecker.Tests
             Configure("PASSWORD=secret|MAKE_WIRELESS_PRIMARY=1");
             new BCDBUtils().ExecuteUpdateQuery("update BC_SYSTEM_ADAPTER_LIST set AdapterCategory='Disable' where AdapterName=?", Wired);
 
-            Configure("BC_INSTALL_IS_A_UPDATE=1|RELEASE_IP_ADDRESS=0|DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN=1");
+            Configure("BC_INSTALL_IS_A_UPDATE=1|RELEASE_IP_ADDRESS=0|DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN=1|PRIMARY_DISABLE_ENABLE_SECONDARY=0");
 
             Assert.Equal("0", Rule(BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER));
             Assert.Equal("1", Rule(BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN));
+            Assert.Equal("0", Rule(BCConstants.RULE_PRIMARY_DISABLE_ENABLE_SECONDARY));
+            Assert.Equal("1", Rule(BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS));
             Assert.Equal("1", Rule(BCConstants.RULE_PRIMARY_ENABLE_DISABLE_SECONDARY));
             Assert.Equal("1", Rule(BCConstants.MAKE_WIRELESS_ADAPTER_PRIMARY));
             Assert.Equal(Hash("secret"), BCDBUtils.GetAppPassword());
