@@ -55,6 +55,32 @@ namespace BridgeChecker.Tests
         }
 
         [Fact]
+        public void InstallStoresOptionsAsOneOrZeroKeepsThePasswordFilePathEncryptedAndRegistersTheAssembly()
+        {
+            File.WriteAllText(Path.Combine(TempDir, "password.txt"), Hash("fromshare") + "\n");
+            string tools = Path.Combine(TempDir, "tools");
+            Directory.CreateDirectory(tools);
+            string regasm = Path.Combine(tools, "regasm");
+            File.WriteAllText(regasm, "#!/bin/sh\necho \"$@\" > \"" + Path.Combine(TempDir, "regasm.args") + "\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + regasm + "\"").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", tools + ":" + path);
+            try
+            {
+                Install(InstallDir, "/LICENSE_KEY= /RELEASE_IP_ADDRESS=false /PASSWORD_FILE_PATH=" + Path.Combine(TempDir, "password.txt") + ",OFFICE#admin,netsecret");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            Assert.Equal("0", Rule(BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER));
+            Assert.Equal(Hash("fromshare"), BCDBUtils.GetAppPassword());
+            Assert.DoesNotContain("netsecret", File.ReadAllText(Path.Combine(DataFolder, "inputparams.txt")));
+            Assert.Contains("system.management.instrumentation.dll clean", File.ReadAllText(Path.Combine(TempDir, "regasm.args")));
+        }
+
+        [Fact]
         public void InstallWithALicenceKeyLogsTheRefusal()
         {
             Install(InstallDir, "/LICENSE_KEY=ABCD-EFGH");

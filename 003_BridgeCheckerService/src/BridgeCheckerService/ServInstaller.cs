@@ -335,13 +335,13 @@ namespace BridgeCheckerService
         }
         void regesterAssambliy()
         {
-            String regPath = "regasm \"%systemdrive%\\program files\\reference assemblies\\microsoft\\framework\\v3.5\\system.management.instrumentation.dll\"";
+            String regPath = "\"" + Environment.ExpandEnvironmentVariables("%systemdrive%") + "\\program files\\reference assemblies\\microsoft\\framework\\v3.5\\system.management.instrumentation.dll\"";
             try
             {
                 Process myProcess = new Process();
                 myProcess.StartInfo.Verb = "runas";
-                myProcess.StartInfo.FileName = regPath;
-                myProcess.StartInfo.Arguments = " clean";
+                myProcess.StartInfo.FileName = "regasm";
+                myProcess.StartInfo.Arguments = regPath + " clean";
                 myProcess.StartInfo.RedirectStandardOutput = true;
                 myProcess.StartInfo.CreateNoWindow = true;
                 myProcess.StartInfo.UseShellExecute = false;
@@ -493,6 +493,10 @@ namespace BridgeCheckerService
                         else if (s.StartsWith("FILE_PATH_PASSWORD"))
                         {
                             failBackFile = s.Substring(s.IndexOf("=") + 1);
+                            if (!string.IsNullOrEmpty(failBackFile))
+                            {
+                                failBackFile = CryptorEngine.Decrypt(failBackFile, true);
+                            }
                         }
                         else if (s.StartsWith("ENABLE_TERTIARY_ADAPTER"))
                         {
@@ -672,13 +676,11 @@ namespace BridgeCheckerService
                             myHttpWebRequest.Proxy = webProxy;
                         }
 
-                        System.Net.HttpWebResponse myHttpWebResponse = (System.Net.HttpWebResponse)myHttpWebRequest.GetResponse();
-                        System.IO.Stream receiveStream = myHttpWebResponse.GetResponseStream();
-                        System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream);
-                        passwordToPut = readStream.ReadToEnd();
-
-                        readStream.Close();
-                        myHttpWebResponse.Close();
+                        using (System.Net.HttpWebResponse myHttpWebResponse = (System.Net.HttpWebResponse)myHttpWebRequest.GetResponse())
+                        using (System.IO.StreamReader readStream = new System.IO.StreamReader(myHttpWebResponse.GetResponseStream()))
+                        {
+                            passwordToPut = readStream.ReadToEnd();
+                        }
 
 
                     }
@@ -689,13 +691,11 @@ namespace BridgeCheckerService
                         {
                             myHttpWebRequest.Proxy = webProxy;
                         }
-                        System.Net.WebResponse myHttpWebResponse = myHttpWebRequest.GetResponse();
-                        System.IO.Stream receiveStream = myHttpWebResponse.GetResponseStream();
-                        System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream);
-                        passwordToPut = readStream.ReadToEnd();
-
-                        readStream.Close();
-                        myHttpWebResponse.Close();
+                        using (System.Net.WebResponse myHttpWebResponse = myHttpWebRequest.GetResponse())
+                        using (System.IO.StreamReader readStream = new System.IO.StreamReader(myHttpWebResponse.GetResponseStream()))
+                        {
+                            passwordToPut = readStream.ReadToEnd();
+                        }
                     }
 
 
@@ -778,7 +778,8 @@ namespace BridgeCheckerService
                             }
                             else
                             {
-                                passwordToPut = fileText;
+                                // The first line, without the line ending, as from ReadAllLines.
+                                passwordToPut = fileText.Split('\n')[0].TrimEnd('\r');
                             }
                         }
                         catch (Exception e)
@@ -1104,7 +1105,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(addIcon);
+                    addIcon = normalizeParamValue(addIcon);
                 }
                 string addStartMenuIcon1 = this.Context.Parameters["ADD_BC_STARTMENU_ICON"];
                 String _addStartMenuIcon1 = "1";
@@ -1114,7 +1115,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(addStartMenuIcon1);
+                    addStartMenuIcon1 = normalizeParamValue(addStartMenuIcon1);
                 }
                 string primaryToSecAsString = this.Context.Parameters["PRIMARY_ENABLE_DISABLE_SECONDARY"];
                 String _primaryToSec = normalizeParamValue(this.Context.Parameters["PRIMARY_ENABLE_DISABLE_SECONDARY1"]);
@@ -1124,7 +1125,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(primaryToSecAsString);
+                    primaryToSecAsString = normalizeParamValue(primaryToSecAsString);
                 }
                 string sec_To_primaryAsString = this.Context.Parameters["PRIMARY_DISABLE_ENABLE_SECONDARY"];
                 String _sec_To_primaryAsString = normalizeParamValue(this.Context.Parameters["PRIMARY_DISABLE_ENABLE_SECONDARY1"]);
@@ -1134,7 +1135,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(sec_To_primaryAsString);
+                    sec_To_primaryAsString = normalizeParamValue(sec_To_primaryAsString);
                 }
                 string disableSecondaryOnBootUpShutDown = this.Context.Parameters["DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN"];
                 String _disableSecondaryOnBootUpShutDown = normalizeParamValue(this.Context.Parameters["DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN1"]);
@@ -1144,7 +1145,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(disableSecondaryOnBootUpShutDown);
+                    disableSecondaryOnBootUpShutDown = normalizeParamValue(disableSecondaryOnBootUpShutDown);
                 }
                 string releaseIP = this.Context.Parameters["RELEASE_IP_ADDRESS"];
                 String _releaseIP = "1";
@@ -1154,7 +1155,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(releaseIP);
+                    releaseIP = normalizeParamValue(releaseIP);
                 }
 
                 String showConfigScreen = "0";
@@ -1175,7 +1176,7 @@ namespace BridgeCheckerService
                 }
                 else
                 {
-                    normalizeParamValue(enableTertiary);
+                    enableTertiary = normalizeParamValue(enableTertiary);
                 }
 
                 string networkProxy = this.Context.Parameters["NETWORK_PROXY"];
@@ -1218,7 +1219,9 @@ namespace BridgeCheckerService
                 tw.WriteLine("ENABLE_TERTIARY_ADAPTER=" + enableTertiary);
                 tw.WriteLine("SHOW_ADAPTER_CONFIG_WINDOW=" + showConfigScreen);
                 tw.WriteLine("LICENSE_KEY=" + ce.Encrypt(licenseKey, true));
-                tw.WriteLine("FILE_PATH_PASSWORD=" + failbackfile);
+                // The path may carry a network user and password after commas, so it is kept
+                // encrypted like the password and the licence key.
+                tw.WriteLine("FILE_PATH_PASSWORD=" + (string.IsNullOrEmpty(failbackfile) ? "" : ce.Encrypt(failbackfile, true)));
                 tw.WriteLine("NETWORK_PROXY=" + networkProxy);
                 tw.WriteLine("USB_ADAPTER_ACTION=" + usbAdapterAction);
                 tw.WriteLine("DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED=" + subRuleDisableAllPriamrInTestIfAnyPrimaryRequired);
