@@ -26,6 +26,8 @@ namespace BCAdminConfig
                 eventWaitHandle = EventWaitHandle.OpenExisting(UniqueEventName);
                 eventWaitHandle.Set();  // Notify other instance so it could bring itself to foreground.
                 Shutdown();
+                // The wait loop below belongs to the first instance only.
+                return;
             }
             catch (WaitHandleCannotBeOpenedException) // First instance
             {

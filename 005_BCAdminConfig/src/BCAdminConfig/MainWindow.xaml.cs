@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Resources;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -166,7 +167,7 @@ namespace BCAdminConfig
             await dialog.WaitUntilUnloadedAsync();            
         }
         
-        private async void HideDialog(object sender)
+        private async Task HideDialog(object sender)
         {       
             // The dialog is found by walking up from the clicked control, so sender must be an
             // element inside a dialog.
@@ -206,22 +207,22 @@ namespace BCAdminConfig
             }
         }
 
-        private void CloseCustomDialogButton_Click(object sender, RoutedEventArgs e)
+        private async void CloseCustomDialogButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                HideDialog(sender);
+                await HideDialog(sender);
             }
             catch (Exception)
             {
                 //ignore if previously not found / already closed
             }
         }
-        private void ClosePasswordDialogButton_Click(object sender, RoutedEventArgs e)
+        private async void ClosePasswordDialogButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                HideDialog(sender);
+                await HideDialog(sender);
                 Hide();
             }
             catch (Exception)
@@ -233,18 +234,15 @@ namespace BCAdminConfig
         {
             PasswordBox passwordBox = (sender as PasswordBox);
             // Both password boxes share this handler and are told apart by Name. An emptied box
-            // leaves the stored value unchanged.
-            if (!String.IsNullOrEmpty(passwordBox.Password))
+            // empties the stored value too.
+            string text = passwordBox.Password;
+            if (passwordBox.Name.Equals("NewPasswordTextBox"))
             {
-                string text = passwordBox.Password;
-                if (passwordBox.Name.Equals("NewPasswordTextBox"))
-                {
-                    newPassword = text;
-                }
-                else
-                {
-                    confirmNewPassword = text;
-                }
+                newPassword = text;
+            }
+            else
+            {
+                confirmNewPassword = text;
             }
         }
       

@@ -112,7 +112,10 @@ namespace BCAdminConfig
                             }
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        Logger.LogError("SystemTrayManager: tray click failed - " + ex.ToString());
+                    }
 
                 }));
             }

@@ -144,6 +144,8 @@ namespace BridgeChecker
             }
             catch (Exception ex)
             {
+                // The connection is released, so the next query on this instance can open it.
+                ReleaseDBConnection();
                 string logPath = (pathOfAppDataFolder + "\\pathdbex.txt");
                 File.WriteAllText(logPath, "Exception - " + ex.Message);
             }

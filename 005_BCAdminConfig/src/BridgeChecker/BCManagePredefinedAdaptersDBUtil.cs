@@ -109,7 +109,7 @@ namespace BridgeChecker
             try
             {
                 // The cache is replaced before reading, so if the read fails, callers see a
-                // partial or empty table.
+                // partial or empty table until the next read loads it again.
                 predefinedAdapterListCache = new Hashtable();
                 myConnection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pathOfDB + ";Jet OLEDB:Database Password=Password;");
                 myConnection.Open();
@@ -138,7 +138,8 @@ namespace BridgeChecker
                     // the load.
                     predefinedAdapterListCache.Add(adapterName, adp);
                 }
-               
+                // Cleared only after a complete load, so a failed one is retried at the next read.
+                reInitCache = false;
             }
             catch (Exception ex)
             {
@@ -150,9 +151,6 @@ namespace BridgeChecker
                 {
                     myConnection.Close();
                 }
-                // The flag is cleared even after a failed load, so the partial cache stays until
-                // the next reinit.
-                reInitCache = false;
             }
         }
 

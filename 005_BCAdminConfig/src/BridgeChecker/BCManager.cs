@@ -286,7 +286,13 @@ namespace BridgeChecker
 
               string filePath = pathOfConfigFile;
 
+              // The other settings in the file are written back, so only the password line changes.
+              String[] otherLines = File.Exists(filePath) ? File.ReadAllLines(filePath).Where(line => !line.StartsWith("passW=")).ToArray() : new String[0];
               TextWriter tw = new StreamWriter(filePath);
+              foreach (String line in otherLines)
+              {
+                  tw.WriteLine(line);
+              }
               tw.WriteLine("passW=" + pwdea);
               tw.Close();
           }
@@ -355,8 +361,9 @@ namespace BridgeChecker
                       {
                           addp = true;
                       }
-                      this.profileid = profileId;
-                      this.pkey = profileKey;
+                      // The plain values, as initializeServerSettings reads them back from the file.
+                      this.profileid = profileIm.Split('-')[0];
+                      this.pkey = profileK;
 
               tw.WriteLine("stationid=" + serverHost);
               tw.WriteLine("serverhost=" + this.serverhost);
@@ -954,7 +961,7 @@ namespace BridgeChecker
                           return Msg;
                       }
 
-                      ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                      ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                       ServicePointManager.Expect100Continue = true;
                       Uri uri = new Uri(postUrl);
                       HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(uri);
@@ -969,7 +976,7 @@ namespace BridgeChecker
                           }
                           catch(Exception e){
                           }
-                      byte[] requestBytes = Encoding.GetEncoding(1252).GetBytes(testData);
+                      byte[] requestBytes = Encoding.UTF8.GetBytes(testData);
                       webRequest.ContentLength = requestBytes.Length;
                       Stream requestStream = webRequest.GetRequestStream();
                       requestStream.Write(requestBytes, 0, requestBytes.Length);
@@ -989,7 +996,7 @@ namespace BridgeChecker
               }
               catch (Exception e)
               {
-                  if (e.Message.ToLower().IndexOf("unable to connect") > 0)
+                  if (e.Message.ToLower().IndexOf("unable to connect") >= 0)
                   {
                       isConnected = false;
                   }
@@ -1599,11 +1606,12 @@ namespace BridgeChecker
               string str = "";
               XmlSerializer DeSerializerObj = new XmlSerializer(typeof(String));
               //Create the file stream to read the xml document.
-              Stream ReadFileStream = new FileStream(path, FileMode.Open,
-                                                            FileAccess.Read);
-              //Read the file using the deserialize function.
-              str = (String)DeSerializerObj.Deserialize(ReadFileStream);
-              ReadFileStream.Close();
+              using (Stream ReadFileStream = new FileStream(path, FileMode.Open,
+                                                            FileAccess.Read))
+              {
+                  //Read the file using the deserialize function.
+                  str = (String)DeSerializerObj.Deserialize(ReadFileStream);
+              }
               
               foreach (var value in str.Split(';'))
               {

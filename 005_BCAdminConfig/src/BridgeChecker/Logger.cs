@@ -5,6 +5,7 @@ using System.Timers;
 using System.Xml.Serialization;
 using System.Collections;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 
@@ -82,6 +83,7 @@ namespace BridgeChecker
             Log("********Started Bridgechecker (" + string.Join(",", BCUtils.getVersionAndBuild()) + ") Windows Version - " + Environment.OSVersion.VersionString + "*********");
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void RollLogFileIfNeeded(object source, ElapsedEventArgs e)
         {
             if (logger != null)
@@ -96,8 +98,8 @@ namespace BridgeChecker
                     float megaBytesSize = (float) ((bytes + 0.0f) / 1048576); //1048576 -> number of bytes in 1 MB
                     if (megaBytesSize > 5)
                     {
-                        // While this flag is set, Log and LogError return without writing, so
-                        // timer-thread messages never reach the writer while it is closed or null.
+                        // Log and LogError are synchronized with the roll, so they wait for it;
+                        // only this thread's own calls see the flag set.
                         isRolling = true;
                         //close the file and rename it with roll flag and create a new file
                         try
@@ -116,10 +118,11 @@ namespace BridgeChecker
                         {
                         }
                         // The writer is replaced even when the close or rename threw, so logging
-                        // continues in a file at the same path.
+                        // continues in a file at the same path. The flag is cleared first, so a
+                        // failed open leaves Log and LogError to open the file at their next call.
                         logger = null;
-                        createNewFile();
                         isRolling = false;
+                        createNewFile();
                         Log("***********Rolled log file and created new one***********");
                         logInitMesage();
                         removeOldLogFiles();
@@ -170,6 +173,7 @@ namespace BridgeChecker
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void LogError(String toLog)
         {
             try
@@ -180,6 +184,10 @@ namespace BridgeChecker
                 {
                     return;
                 }
+                if (logger == null)
+                {
+                    createNewFile();
+                }
                 logger.WriteLine(Thread.CurrentThread.Name + " " + DateTime.Now.ToString() + " : " + toLog);
 
                 logger.Flush();
@@ -189,6 +197,7 @@ namespace BridgeChecker
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void Log(String toLog)
         {
             try
@@ -201,6 +210,10 @@ namespace BridgeChecker
                 {
                     ////dont log if bc logging level is set as 0
                     return;
+                }
+                if (logger == null)
+                {
+                    createNewFile();
                 }
 
                 logger.WriteLine(Thread.CurrentThread.Name + " " + DateTime.Now.ToString() + " : " + toLog);

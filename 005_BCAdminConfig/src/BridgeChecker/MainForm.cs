@@ -187,13 +187,15 @@ namespace BridgeChecker
             sessionLogOutTimer.Elapsed += new System.Timers.ElapsedEventHandler(HandleLogoutTimerElapsedEvent);
             // Have the timer fire repeated events (true is the default)
             sessionLogOutTimer.AutoReset = true;
+            // Elapsed is raised on this form's UI thread, which owns the settings form it closes.
+            sessionLogOutTimer.SynchronizingObject = this;
             // Start the timer
             sessionLogOutTimer.Enabled = true;
         }
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, and the
-        /// settings form is closed from here.
+        /// Raised on the UI thread through the timer's SynchronizingObject, so the settings form is
+        /// closed from the thread that created it.
         /// </summary>
         private void HandleLogoutTimerElapsedEvent(object source, System.Timers.ElapsedEventArgs e)
         {
@@ -266,6 +268,7 @@ namespace BridgeChecker
             catch (ObjectDisposedException)
             {
                 myAdminPassword = new AdminPassword();
+                myAdminPassword.DidCreatedAdminSettingsFormEvent += new AdminPassword.DidCreatedAdminSettingsForm(MainForm_DidCreatedAdminSettingsFormEvent);
                 myAdminPassword.ShowDialog();
             }
         }
@@ -401,8 +404,8 @@ namespace BridgeChecker
             setupLogoutTimer();
         }
         /// <summary>
-        /// The override only hides the form and removes the tray icon; the icon is disposed and set
-        /// to null so that a second call skips it.
+        /// The override hides the form and removes the tray icon; the icon is disposed and set to
+        /// null so that a second call skips it. The designer's components and the form go after it.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -415,6 +418,11 @@ namespace BridgeChecker
                 notifyIcon1.Dispose();
                 notifyIcon1 = null;
             }
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

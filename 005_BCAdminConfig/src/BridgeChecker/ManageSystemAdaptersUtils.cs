@@ -178,6 +178,7 @@ namespace BridgeChecker
             Logger.Log("initSystemAdapters: Loading connected adapter list from app database");
           
                 ArrayList adapterBuffer = new ArrayList();
+            OleDbDataReader reader = null;
             try
             {
 
@@ -187,7 +188,7 @@ namespace BridgeChecker
 
                 OleDbCommand myCommand = new OleDbCommand(sqlQuery, myConnection);
 
-                OleDbDataReader reader = myCommand.ExecuteReader();
+                reader = myCommand.ExecuteReader();
                 while (reader.Read())
                 {
                     BCNetworkAdapter androidAdapter = new BCNetworkAdapter();
@@ -255,6 +256,11 @@ namespace BridgeChecker
             }
             finally
             {
+                // The reader is closed so the shared connection can run later commands.
+                if (reader != null)
+                {
+                    reader.Close();
+                }
                 Logger.Log("initSystemAdapters: Loaded connected adapter list");
             }
         }
@@ -652,7 +658,7 @@ namespace BridgeChecker
 
                                     // any adapter -coming from pnp deviceid and having "root" comming in between those text need to consider as virtual network then
                                     //so disable it form computer itself.
-                                    if ((pos > -1 || pos1 > -1) && !string.IsNullOrEmpty(pnp) && (pnp.IndexOf(@"ROOT\") > -1 || manufacturer.Equals("Microsoft")))
+                                    if ((pos > -1 || pos1 > -1) && !string.IsNullOrEmpty(pnp) && (pnp.IndexOf(@"ROOT\") > -1 || "Microsoft".Equals(manufacturer)))
                                     {
                                         choosenCategory = BCConstants.CATEGORY_DISABLE;
                                         type = BCConstants.TYPE_WIRELESS;
@@ -1043,7 +1049,7 @@ namespace BridgeChecker
 
                             // any adapter -coming from pnp deviceid and having "root" comming in between those text need to consider as virtual network then
                             //so disable it form computer itself.
-                            if (pos > -1 && !string.IsNullOrEmpty(pnp) && (pnp.IndexOf(@"ROOT\") > -1 || manufacturer.Equals("Microsoft")))
+                            if (pos > -1 && !string.IsNullOrEmpty(pnp) && (pnp.IndexOf(@"ROOT\") > -1 || "Microsoft".Equals(manufacturer)))
                             {
                                 choosenCategory = BCConstants.CATEGORY_DISABLE;
                                 type = BCConstants.TYPE_WIRELESS;

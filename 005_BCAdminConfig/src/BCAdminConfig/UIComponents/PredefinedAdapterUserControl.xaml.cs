@@ -221,10 +221,11 @@ namespace BCAdminConfig.UIComponents
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Failures outside the inner handlers end the import without a message. The
+                // Failures outside the inner handlers end the import with their message. The
                 // finally block still re-enables the button.
+                System.Windows.MessageBox.Show(ex.Message);
                 return;
             }
             finally
@@ -269,6 +270,7 @@ namespace BCAdminConfig.UIComponents
             }
             catch (Exception)
             {
+                MessageBox.Show("Unable to remove the selected adapters, please try again.");
             }
             finally
             {

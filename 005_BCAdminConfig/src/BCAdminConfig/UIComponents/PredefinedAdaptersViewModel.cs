@@ -280,6 +280,8 @@ namespace BCAdminConfig.UIComponents
                         Logger.LogError(e.Message);
                     }
                 }
+                // Written, so the next save starts from an empty list.
+                updatedAdapters.Clear();
                 MainWindowViewModel.Instance.SendCommand(RequestPredefinedAdapterList);
 
             }
