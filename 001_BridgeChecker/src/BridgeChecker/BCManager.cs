@@ -47,10 +47,10 @@ namespace BridgeChecker
         public bool removeStation = false;
 
         public bool ISrunning = false;
-        BridgeCheckerService.AdapterInfo obj = new BridgeCheckerService.AdapterInfo();
-        CommonAdapterInfo obj1 = new CommonAdapterInfo();
+        BridgeCheckerService.AdapterInfo adapterInfo = new BridgeCheckerService.AdapterInfo();
+        CommonAdapterInfo requestInfo = new CommonAdapterInfo();
         public static string pathOfTempFile = pathOfAppDataFolder + "\\inputparams.txt";
-        public string Finout = "";
+        public string serializedStatus = "";
         
         public TcpListener serverSocket;
         private TcpClient client;
@@ -140,21 +140,21 @@ namespace BridgeChecker
 
                                 if (profileid.IndexOf('-') > 0)
                                 {
-                                    string demo = profileid;
+                                    string profileHost = profileid;
                                     profileid = profileid.Substring(0, profileid.IndexOf('-'));
-                                    demo = demo.Remove(0, demo.IndexOf('-') + 1);
-                                    serverhost = demo;
-                                    if (demo == "")
+                                    profileHost = profileHost.Remove(0, profileHost.IndexOf('-') + 1);
+                                    serverhost = profileHost;
+                                    if (profileHost == "")
                                     {
                                         serverhost = SHost;
                                     }
-                                    else if (demo.ToLower() == "delta")
+                                    else if (profileHost.ToLower() == "delta")
                                     {
                                         serverhost = "http://delta.example";
                                     }
                                     else
                                     {
-                                        serverhost = demo;
+                                        serverhost = profileHost;
                                     }
                                 }
                                 else
@@ -305,16 +305,14 @@ namespace BridgeChecker
 
             }
         }
-        public string SaveTotxtfile(string profileI, string profileK)
+        public string SaveTotxtfile(string profileId, string profileKey)
         {
             addp = true;
-            string profileId = "";
-            profileId = profileI;
 
             String pport = "";
 
             string profileForDB = CE.Encrypt(profileId, true);
-            string profileKeyForDB = CE.Encrypt(profileK, true);
+            string profileKeyForDB = CE.Encrypt(profileKey, true);
             String sHostL = "";
             try
             {
@@ -351,7 +349,7 @@ namespace BridgeChecker
                 }
                 // The plain values, as initializeServerSettings reads them back from the file.
                 profileid = profileId.Split('-')[0];
-                pkey = profileK;
+                pkey = profileKey;
                 tw.WriteLine("stationid=" + sHostL);
 
                 tw.WriteLine("serverhost=" + serverhost);
@@ -397,12 +395,12 @@ namespace BridgeChecker
         {
             try
             {
-                Microsoft.Win32.RegistryKey hkml = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
-                hkml.CreateSubKey("BridgeChecker");
-                hkml.OpenSubKey("BridgeChecker", true);
-                Microsoft.Win32.RegistryKey keyy = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).OpenSubKey("BridgeChecker", true);
-                WriteToKeys(keyy, "DeviceID", "");
-                keyy.Close();
+                Microsoft.Win32.RegistryKey softwareKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
+                softwareKey.CreateSubKey("BridgeChecker");
+                softwareKey.OpenSubKey("BridgeChecker", true);
+                Microsoft.Win32.RegistryKey bridgeCheckerKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).OpenSubKey("BridgeChecker", true);
+                WriteToKeys(bridgeCheckerKey, "DeviceID", "");
+                bridgeCheckerKey.Close();
             }
             catch (Exception ex)
             {
@@ -450,9 +448,9 @@ namespace BridgeChecker
             try
             {
                 //create the object
-                obj1.ProfileId = profileid;
-                obj1.ProfileKey = pkey;
-                obj1.SystemName = Environment.MachineName;
+                requestInfo.ProfileId = profileid;
+                requestInfo.ProfileKey = pkey;
+                requestInfo.SystemName = Environment.MachineName;
 
                 ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
 
@@ -463,12 +461,11 @@ namespace BridgeChecker
                     os = managementObject["Caption"].ToString();
                     break;
                 }
-                obj1.SystemType = os;
-                obj1.CommandStatus = "success";
+                requestInfo.SystemType = os;
+                requestInfo.CommandStatus = "success";
 
-                obj1.MACAddress = getHostMacAddress("ethernet");
-                StringBuilder SerialNumber = new StringBuilder();
-                string gn = string.Empty;
+                requestInfo.MACAddress = getHostMacAddress("ethernet");
+                string biosSerialNumber = string.Empty;
                 try
                 {
                     string stts;
@@ -481,7 +478,7 @@ namespace BridgeChecker
                 {
                 }
                 ManagementClass MyBios = new ManagementClass("win32_BIOS");
-                foreach (ManagementObject MO in MyBios.GetInstances()) { gn = MO.Properties["SerialNumber"].Value.ToString(); break; }
+                foreach (ManagementObject MO in MyBios.GetInstances()) { biosSerialNumber = MO.Properties["SerialNumber"].Value.ToString(); break; }
 
                 String pwdstr = null;
                     if (File.Exists(pathOfTempFile))
@@ -495,14 +492,14 @@ namespace BridgeChecker
                                 pwdstr = line.Substring(line.IndexOf("=") + 1);
                             }
                         }
-                        if (string.IsNullOrEmpty(pwdstr)) { pwdstr = "123"; }
+                        if (string.IsNullOrEmpty(pwdstr)) { pwdstr = BCConstants.DEFAULT_PASSWORD; }
                         appSettings.Set("password", pwdstr);
                     }
                     else
                     {
                         pwdstr = appSettings.Get("password");
                     }
-                    if (string.IsNullOrEmpty(pwdstr)) { pwdstr = "123"; }
+                    if (string.IsNullOrEmpty(pwdstr)) { pwdstr = BCConstants.DEFAULT_PASSWORD; }
                     appSettings.Set("password", pwdstr);
 
                 //Creating the XML document
@@ -529,7 +526,7 @@ namespace BridgeChecker
                 XmlElement Status = doc.CreateElement("Status");
                 XmlElement Category = doc.CreateElement("Category");
                 XmlElement Type = doc.CreateElement("Type");
-                XmlElement macad = doc.CreateElement("Mac");
+                XmlElement Mac = doc.CreateElement("Mac");
                 XmlElement CommandStatus = doc.CreateElement("CommandStatus");
                 XmlElement Command = doc.CreateElement("Command");
                 XmlElement status = doc.CreateElement("status");
@@ -544,9 +541,9 @@ namespace BridgeChecker
                 XmlElement logLines = doc.CreateElement("logLines");
 
                 parent_node.AppendChild(ProfileId);
-                    ProfileId.InnerText = obj1.ProfileId;
+                    ProfileId.InnerText = requestInfo.ProfileId;
                     parent_node.AppendChild(ProfileKey);
-                    ProfileKey.InnerText = obj1.ProfileKey;
+                    ProfileKey.InnerText = requestInfo.ProfileKey;
                     parent_node.AppendChild(SystemName);
                     SystemName.InnerText = Environment.MachineName;
                     parent_node.AppendChild(SystemType);
@@ -554,7 +551,7 @@ namespace BridgeChecker
                     parent_node.AppendChild(MACAddress);
                     MACAddress.InnerText = getHostMacAddress("ethernet");
                     parent_node.AppendChild(DeviceId);
-                    DeviceId.InnerText = gn;
+                    DeviceId.InnerText = biosSerialNumber;
                 parent_node.AppendChild(uniqueId);
                 uniqueId.InnerText = UniqueId;
                 if (addp)
@@ -563,7 +560,7 @@ namespace BridgeChecker
                     password.InnerText = pwdstr;
                 }
                 parent_node.AppendChild(SystemAdapters);
-                GetAdapters4Xml(SystemAdapters, Adapter, DisplayName, DeviceName, Status, Category, Type, macad);
+                GetAdapters4Xml(SystemAdapters, Adapter, DisplayName, DeviceName, Status, Category, Type, Mac);
                 parent_node.AppendChild(CommandStatus);
                 Command.AppendChild(status);
                 Command.AppendChild(Params);
@@ -571,16 +568,16 @@ namespace BridgeChecker
                 Param.AppendChild(name);
                 Param.AppendChild(value1);
                 String[] operation = { "adapterInfo", "policyInfo", "removeStation" };
-                foreach (String opersation in operation)
+                foreach (String commandName in operation)
                 {
-                    Command.SetAttribute("name", opersation);
+                    Command.SetAttribute("name", commandName);
                     status.InnerText = "success";
-                    if (opersation == "policyInfo")
+                    if (commandName == "policyInfo")
                     {
                         name.InnerText = "policyName";
                         value1.InnerText = "BCMode_Policy_1";
                     }
-                    else if (opersation == "removeStation")
+                    else if (commandName == "removeStation")
                     {
                         name.InnerText = "stationMAC";
                         value1.InnerText = getHostMacAddress("ethernet");
@@ -603,10 +600,9 @@ namespace BridgeChecker
                 }
                 catch
                 { }
-                string aa = doc.OuterXml;
-                    createLOG = false;
+                createLOG = false;
                 nooflines = "0";
-                    return aa;
+                return doc.OuterXml;
             }
             catch (IOException ex)
             {
@@ -654,35 +650,28 @@ namespace BridgeChecker
 
         public string GetTypeOfAdapter(string AdapterName)
         {
-            string result1 = "";
+            string networkType = "";
 
-            IPGlobalProperties computerProperties = IPGlobalProperties.GetIPGlobalProperties();
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (NetworkInterface adapter in nics)
             {
-                IPInterfaceProperties properties = adapter.GetIPProperties();
                 string description = adapter.Description;
-                string name = adapter.Name;
 
-                PhysicalAddress physicalAddress = adapter.GetPhysicalAddress();
-                byte[] bytes = physicalAddress.GetAddressBytes();
-                StringBuilder builder = new StringBuilder();
-
-                String typetwo = adapter.NetworkInterfaceType.ToString();
+                String interfaceType = adapter.NetworkInterfaceType.ToString();
                 if (description.ToLower() == AdapterName.ToLower())
                 {
-                    result1 = typetwo;
+                    networkType = interfaceType;
                     break;
                 }
 
             }
 
-            if (result1.ToLower().IndexOf("thernet") > 0)
-                return result1;
-            else if (result1.IndexOf("less") > 0)
-                return result1;
-            else if (result1 == "")
+            if (networkType.ToLower().IndexOf("thernet") > 0)
+                return networkType;
+            else if (networkType.IndexOf("less") > 0)
+                return networkType;
+            else if (networkType == "")
                 if (AdapterName.ToLower().IndexOf("mobile") >= 0)
                     return "Mobile";
                 else if (AdapterName.ToLower().IndexOf("modem") >= 0)
@@ -692,14 +681,14 @@ namespace BridgeChecker
                 else if (AdapterName.ToLower().IndexOf("thernet") >= 0)
                     return "Ethernet";
                 else
-                    return result1;
+                    return networkType;
             else
-                return result1;
+                return networkType;
         }
         #endregion
 
 
-        private void GetAdapters4Xml(XmlElement elementE, XmlElement elementS, XmlElement element1, XmlElement element2, XmlElement element3, XmlElement element4, XmlElement element5, XmlElement macad)
+        private void GetAdapters4Xml(XmlElement systemAdapters, XmlElement adapter, XmlElement displayName, XmlElement deviceName, XmlElement status, XmlElement category, XmlElement type, XmlElement mac)
         {
 
             myConnection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pathOfDB + ";Jet OLEDB:Database Password=Password;");
@@ -709,37 +698,37 @@ namespace BridgeChecker
             OleDbDataReader reader = myCommand.ExecuteReader();
             while (reader.Read())
             {
-                elementS.AppendChild(element1);
-                element1.InnerText = reader["AdapterName"].ToString();
-                elementS.AppendChild(element2);
-                element2.InnerText = reader["AdapterName"].ToString();
-                elementS.AppendChild(element4);
-                element4.InnerText = reader["AdapterCategory"].ToString();
-                elementS.AppendChild(element5);
-                element5.InnerText = reader["AdapterType"].ToString();
+                adapter.AppendChild(displayName);
+                displayName.InnerText = reader["AdapterName"].ToString();
+                adapter.AppendChild(deviceName);
+                deviceName.InnerText = reader["AdapterName"].ToString();
+                adapter.AppendChild(category);
+                category.InnerText = reader["AdapterCategory"].ToString();
+                adapter.AppendChild(type);
+                type.InnerText = reader["AdapterType"].ToString();
                 string deviceID = reader["DeviceID"].ToString();
                 if (reader["AdapterType"].ToString().ToLower().Equals("mobile data card") || reader["AdapterType"].ToString().ToLower().Equals("modem"))
                 {
                     CSDial cs = new CSDial();
-                    bool yyy= cs.entryIsActive(reader["AdapterName"].ToString());
-                    elementS.AppendChild(element3);
-                    if (yyy)
+                    bool isActive = cs.entryIsActive(reader["AdapterName"].ToString());
+                    adapter.AppendChild(status);
+                    if (isActive)
                     {
-                        element3.InnerText = "Connected";
+                        status.InnerText = "Connected";
                     }
                     else
                     {
-                        element3.InnerText = "Disconnected";
+                        status.InnerText = "Disconnected";
                     }
                 }
                 else
                 {
-                    elementS.AppendChild(element3);
-                    element3.InnerText = GetConnectionstatusByAdaptername(reader["AdapterName"].ToString(), deviceID);
+                    adapter.AppendChild(status);
+                    status.InnerText = GetConnectionstatusByAdaptername(reader["AdapterName"].ToString(), deviceID);
                 }
-                elementS.AppendChild(macad);
-                macad.InnerText = getHostMacAddress(reader["AdapterName"].ToString());
-                elementE.AppendChild(elementS.Clone());
+                adapter.AppendChild(mac);
+                mac.InnerText = getHostMacAddress(reader["AdapterName"].ToString());
+                systemAdapters.AppendChild(adapter.Clone());
             }
             reader.Close();
             myConnection.Close();
@@ -853,16 +842,7 @@ namespace BridgeChecker
                     request.Method = "POST";
                     request.KeepAlive = false;
                     request.ContentType = "application/xml";
-                    string postData;
-                    try
-                    {
-                        postData = data;
-                    }
-                    catch (Exception ex)
-                    {
-                        postData = "";
-                    }
-                    byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(postData);
+                    byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(data);
                     request.ContentLength = byteArray.Length;
                     using (var requestStream = request.GetRequestStream())
                     {
@@ -1286,17 +1266,16 @@ namespace BridgeChecker
 
 
             }
-            catch (Exception ardd)
+            catch (Exception ex)
             {
-                return ardd.Message;
+                return ex.Message;
             }
         }
 
         public String FirstGetConfigs()
         {
                 #region generateXMLREQ
-                string data = (createXMLClientRequest());
-                return data;
+                return createXMLClientRequest();
                 #endregion
 
         }
@@ -1317,17 +1296,16 @@ namespace BridgeChecker
                 }
                 #region generateXMLREQ
 
-                string data = (createXMLClientRequest());
-                return data;
+                return createXMLClientRequest();
                 #endregion
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
-                return exx.Message;
+                return ex.Message;
             }
         }
         #region RetriveLog
-        public String getlogDATA(int nol)
+        public String getlogDATA(int numberOfLines)
         {
             try
             {
@@ -1344,21 +1322,21 @@ namespace BridgeChecker
                 }
                 File.Copy(pathOfLogFile, pathOftempLogFile, true);
                 ArrayList allLines = new ArrayList();
-                int countOfL = File.ReadLines(pathOftempLogFile).Count();
-                countsOfl = countOfL;
-                if (nol > countOfL)
+                int lineCount = File.ReadLines(pathOftempLogFile).Count();
+                logLineCount = lineCount;
+                if (numberOfLines > lineCount)
                 {
-                    nol = countOfL;
+                    numberOfLines = lineCount;
                 }
                 try
                 {
                     foreach (string s in File.ReadLines(pathOftempLogFile).Reverse())
                     {
-                        if (nol <= 0)
+                        if (numberOfLines <= 0)
                             break;
                         else
                         {
-                            nol -= 1;
+                            numberOfLines -= 1;
                             allLines.Add(s + "<br/>");
                         }
                     }
@@ -1402,9 +1380,8 @@ namespace BridgeChecker
             checkForSerialization = true;
 
 
-            String FinishtoSer = "";
-            FinishtoSer = "<Status>" + stts + ";<IsConnected>" + conne.ToString() + ";<IsRegistered>" + regis.ToString() + ";<RemoveStation>" + rs.ToString() + ";<uid>" + uid;
-            Finout = FinishtoSer;
+            String statusText = "<Status>" + stts + ";<IsConnected>" + conne.ToString() + ";<IsRegistered>" + regis.ToString() + ";<RemoveStation>" + rs.ToString() + ";<uid>" + uid;
+            serializedStatus = statusText;
             try
             {
                 
@@ -1417,9 +1394,9 @@ namespace BridgeChecker
 
                 using (Stream file = new FileStream(pathofSer, FileMode.CreateNew))
                 {
-                    xMls.Serialize(file, FinishtoSer);
+                    xMls.Serialize(file, statusText);
                 }
-                return Finout;
+                return serializedStatus;
             }
 
             catch (System.Exception ex)
@@ -1433,7 +1410,7 @@ namespace BridgeChecker
             }
         }
         public string nooflines = "";
-        public int countsOfl=0;
+        public int logLineCount=0;
         public void readSerialize(out string stts, out bool conne, out bool regis, out bool rs, out string idunique)
         {
             stts = "";
