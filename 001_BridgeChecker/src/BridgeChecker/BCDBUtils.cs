@@ -423,45 +423,45 @@ namespace BridgeChecker
 
                 while (resultReader.Read())
                 {
-                    BCNetworkAdapter network = new BCNetworkAdapter();
+                    BCNetworkAdapter adapter = new BCNetworkAdapter();
 
                     //AdapterName, AdapterCategory, AdapterType, isPhysical
 
                     int ord = resultReader.GetOrdinal("AdapterName");
-                    network.AdapterName = (string)resultReader.GetValue(ord);
+                    adapter.AdapterName = (string)resultReader.GetValue(ord);
 
                     ord = resultReader.GetOrdinal("AdapterCategory");
-                    network.AdapterCategory = (string)resultReader.GetValue(ord);
+                    adapter.AdapterCategory = (string)resultReader.GetValue(ord);
 
                     ord = resultReader.GetOrdinal("AdapterType");
-                    network.AdapterType = (string)resultReader.GetValue(ord);
+                    adapter.AdapterType = (string)resultReader.GetValue(ord);
 
                     ord = resultReader.GetOrdinal("isPhysical");
                     // A direct cast needs a boolean column value; a DBNull here throws and ends
                     // the whole read, returning only rows read so far.
-                    network.IsPhysical = (bool)resultReader.GetValue(ord);
+                    adapter.IsPhysical = (bool)resultReader.GetValue(ord);
 
                     if (!GetPredefinedAdapters)
                     {
                         ord = resultReader.GetOrdinal("Ordering");
                         int order = Convert.ToInt32(resultReader.GetValue(ord));
-                        network.Order = order;
+                        adapter.Order = order;
 
                         ord = resultReader.GetOrdinal("DeviceID");
-                        network.DeviceID = (string)resultReader.GetValue(ord);
+                        adapter.DeviceID = (string)resultReader.GetValue(ord);
                     }
                     else
                     {
                         ord = resultReader.GetOrdinal("id");
-                        network.Id = Convert.ToInt32(resultReader.GetValue(ord));
+                        adapter.Id = Convert.ToInt32(resultReader.GetValue(ord));
                     }
 
                     // Rows with an empty name, category or type are dropped instead of failing the
                     // load.
-                    if (!(string.IsNullOrEmpty(network.AdapterName)) && !(string.IsNullOrEmpty(network.AdapterCategory))
-                        && !(string.IsNullOrEmpty(network.AdapterType)))
+                    if (!(string.IsNullOrEmpty(adapter.AdapterName)) && !(string.IsNullOrEmpty(adapter.AdapterCategory))
+                        && !(string.IsNullOrEmpty(adapter.AdapterType)))
                     {
-                        bcAdapterList.Add(network);
+                        bcAdapterList.Add(adapter);
                     }
                 }
 

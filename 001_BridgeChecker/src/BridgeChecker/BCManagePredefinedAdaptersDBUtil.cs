@@ -136,28 +136,28 @@ namespace BridgeChecker
 
                 while (myReader.Read())
                 {
-                    BCNetworkAdapter network = new BCNetworkAdapter();
+                    BCNetworkAdapter adapter = new BCNetworkAdapter();
 
                     int ord = myReader.GetOrdinal("AdapterCategory");
-                    network.AdapterCategory = (string)myReader.GetValue(ord);
+                    adapter.AdapterCategory = (string)myReader.GetValue(ord);
 
 
                     ord = myReader.GetOrdinal("AdapterName");
-                    string nm = (String)myReader.GetValue(ord);
-                    network.AdapterName = nm;
+                    string adapterName = (String)myReader.GetValue(ord);
+                    adapter.AdapterName = adapterName;
 
                     ord = myReader.GetOrdinal("AdapterType");
-                    network.AdapterType = (string)myReader.GetValue(ord);
+                    adapter.AdapterType = (string)myReader.GetValue(ord);
 
                     ord = myReader.GetOrdinal("isPhysical");
-                    network.IsPhysical = Convert.ToBoolean(myReader.GetValue(ord));
+                    adapter.IsPhysical = Convert.ToBoolean(myReader.GetValue(ord));
 
                     ord = myReader.GetOrdinal("ID");
-                    network.Id = Convert.ToInt32(myReader.GetValue(ord));
+                    adapter.Id = Convert.ToInt32(myReader.GetValue(ord));
 
                     // Add throws on a duplicate AdapterName, so names must be unique in the table
                     // or the load fails.
-                    predefinedAdapterListCache.Add(nm, network);
+                    predefinedAdapterListCache.Add(adapterName, adapter);
 
                 }
 

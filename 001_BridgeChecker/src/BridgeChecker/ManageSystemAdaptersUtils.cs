@@ -128,59 +128,59 @@ namespace BridgeChecker
 
                 while (myReader.Read())
                 {
-                    BCNetworkAdapter auniAddapter = new BCNetworkAdapter();
+                    BCNetworkAdapter systemAdapter = new BCNetworkAdapter();
 
                     // read category
-                    auniAddapter.AdapterCategory = myReader.GetValue(myReader.GetOrdinal("AdapterCategory")).ToString();
+                    systemAdapter.AdapterCategory = myReader.GetValue(myReader.GetOrdinal("AdapterCategory")).ToString();
 
                     // read name of adapter
                     string adapterName = myReader.GetValue(myReader.GetOrdinal("AdapterName")).ToString();
-                    auniAddapter.AdapterName = adapterName;
+                    systemAdapter.AdapterName = adapterName;
 
                     // read adapter type
-                    auniAddapter.AdapterType = myReader.GetValue(myReader.GetOrdinal("AdapterType")).ToString();
+                    systemAdapter.AdapterType = myReader.GetValue(myReader.GetOrdinal("AdapterType")).ToString();
 
                     // read physical bool
-                    auniAddapter.IsPhysical = Convert.ToBoolean(myReader.GetValue(myReader.GetOrdinal("isPhysical")).ToString());
-                    auniAddapter.DeviceID = myReader.GetValue(myReader.GetOrdinal("DeviceID")).ToString();
+                    systemAdapter.IsPhysical = Convert.ToBoolean(myReader.GetValue(myReader.GetOrdinal("isPhysical")).ToString());
+                    systemAdapter.DeviceID = myReader.GetValue(myReader.GetOrdinal("DeviceID")).ToString();
 
 
-                    if (auniAddapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY
-                        || auniAddapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY
-                        || auniAddapter.AdapterCategory == BCConstants.CATEGORY_THIRD
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY
+                        || systemAdapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY
+                        || systemAdapter.AdapterCategory == BCConstants.CATEGORY_THIRD
                         )
                     {
                         // Only the first row seen per priority category is kept as the key
                         // adapter; row order from the unsorted query decides which one.
-                        if (!keyAdapters.Contains(auniAddapter.AdapterCategory))
+                        if (!keyAdapters.Contains(systemAdapter.AdapterCategory))
                         {
-                            keyAdapters.Add(auniAddapter.AdapterCategory, auniAddapter);
+                            keyAdapters.Add(systemAdapter.AdapterCategory, systemAdapter);
 
                         }
                     }
 
                     // as adapter arrive add them to local collection
-                    if (auniAddapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY)
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY)
                     {
                         // Primary and secondary lists are keyed by name plus "_" plus device id;
                         // two rows with the same pair make Add throw and stop loading.
-                        primaryAdaptersList.Add(auniAddapter.AdapterName + "_" + auniAddapter.DeviceID, auniAddapter);
+                        primaryAdaptersList.Add(systemAdapter.AdapterName + "_" + systemAdapter.DeviceID, systemAdapter);
                     }
-                    if (auniAddapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY)
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY)
                     {
-                        secondaryAdaptersList.Add(auniAddapter.AdapterName + "_" + auniAddapter.DeviceID, auniAddapter);
+                        secondaryAdaptersList.Add(systemAdapter.AdapterName + "_" + systemAdapter.DeviceID, systemAdapter);
                     }
-                    if (auniAddapter.AdapterCategory == BCConstants.CATEGORY_THIRD)
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_THIRD)
                     {
-                        thirdAdaptersList.Add(auniAddapter);
+                        thirdAdaptersList.Add(systemAdapter);
                     }
-                    if (auniAddapter.AdapterCategory == BCConstants.CATEGORY_WHITELIST)
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_WHITELIST)
                     {
-                        whitelistAdaptersList.Add(auniAddapter);
+                        whitelistAdaptersList.Add(systemAdapter);
                     }
-                    if (auniAddapter.AdapterCategory == BCConstants.CATEGORY_DISABLE)
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_DISABLE)
                     {
-                        disableAdapterList.Add(auniAddapter);
+                        disableAdapterList.Add(systemAdapter);
                     }
                 }
             }
@@ -210,7 +210,6 @@ namespace BridgeChecker
         public static string GetTypeOfAdapter(string AdapterName, string pnp)
         {
             string netWorkType = "";
-            var gProperties = IPGlobalProperties.GetIPGlobalProperties();
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
 
             string lowerCaseAdapterName = AdapterName.ToLower();
@@ -227,12 +226,7 @@ namespace BridgeChecker
 
             foreach (NetworkInterface adapter in nics)
             {
-                var adapterProperties = adapter.GetIPProperties();
-
                 string Description = adapter.Description;   //adapter name
-                string Name = adapter.Name;                // ConnectionName
-                byte[] addressBytes = adapter.GetPhysicalAddress().GetAddressBytes();
-                var addressStringBuilder = new StringBuilder();
                 string adpType = adapter.NetworkInterfaceType.ToString();
 
                 // Matching is by the interface description against the adapter name,
@@ -563,13 +557,12 @@ namespace BridgeChecker
                                 // device is taken as a software wireless adapter and disabled, a
                                 // non-root one as a real secondary wireless, and everything else
                                 // as primary wired.
-                                int primaryIndex = -1, secondaryIndex = -1;
-                                primaryIndex = cpName.ToLower().IndexOf("wireless");
+                                int connectionNameWirelessIndex = cpName.ToLower().IndexOf("wireless");
                                 
-                                secondaryIndex = adapterName.ToLower().IndexOf("wireless");
+                                int adapterNameWirelessIndex = adapterName.ToLower().IndexOf("wireless");
                                 if (
                                     
-                                    (secondaryIndex > -1 || primaryIndex > -1) &&
+                                    (adapterNameWirelessIndex > -1 || connectionNameWirelessIndex > -1) &&
                                     !string.IsNullOrEmpty(pnp) &&
                                     (
                                     pnp.IndexOf("ROOT\\") > -1 ||
@@ -580,7 +573,7 @@ namespace BridgeChecker
                                     AdapterType = BCConstants.TYPE_WIRELESS;
                                     isPhysicalAdapter = false;
                                 }
-                                else if ((secondaryIndex > -1 || primaryIndex > -1) && !string.IsNullOrEmpty(pnp) && pnp.IndexOf("ROOT\\") <= -1)
+                                else if ((adapterNameWirelessIndex > -1 || connectionNameWirelessIndex > -1) && !string.IsNullOrEmpty(pnp) && pnp.IndexOf("ROOT\\") <= -1)
                                 {
 
                                     AdapterCategory = BCConstants.CATEGORY_SECONDARY;
@@ -656,8 +649,8 @@ namespace BridgeChecker
                         adapterName = (string)modemAdapter["Name"];
                         // For modems the PnP id feeds type detection and the root check, while the
                         // WMI DeviceID is what gets stored as DeviceID.
-                        string DeviceID = (string)modemAdapter["PNPDeviceID"];
-                      string id2  = (string)modemAdapter["DeviceID"];
+                        string pnp = (string)modemAdapter["PNPDeviceID"];
+                        string DeviceID = (string)modemAdapter["DeviceID"];
 
                         // Modems are matched by name only in this lookup; the update below also
                         // matches on device id.
@@ -666,7 +659,7 @@ namespace BridgeChecker
                         Logger.Log("Got modem as name=" + adapterName + " isPhysical=" + isPhysicalAdapter + " Chosen Category=" + AdapterCategory);
                         if (!myReader.HasRows)
                         {
-                            string AdapterTypeNeeded = ManageSystemAdaptersUtils.GetTypeOfAdapter(adapterName, DeviceID);
+                            string AdapterTypeNeeded = ManageSystemAdaptersUtils.GetTypeOfAdapter(adapterName, pnp);
                             BCNetworkAdapter adapterFromPredefinedList = BCManagePredefinedAdaptersDBUtil.GetAdapterByName(adapterName);
                             if (adapterFromPredefinedList != null)
                             {
@@ -732,19 +725,19 @@ namespace BridgeChecker
                                 isPhysicalAdapter = true;
                             }
                             currentMaximumOrder++;
-                            OleDbCommand myCommand2 = new OleDbCommand("INSERT INTO BC_SYSTEM_ADAPTER_LIST (AdapterName,AdapterType,isPhysical,AdapterCategory,Checked,DeviceID,Ordering)  VALUES('" + EscapeSqlValue(adapterName) + "','" + EscapeSqlValue(AdapterType) + "'," + isPhysicalAdapter + ",'" + EscapeSqlValue(AdapterCategory) + "',False,'" + EscapeSqlValue(id2) + "'," + currentMaximumOrder + ")", myConnection);
+                            OleDbCommand myCommand2 = new OleDbCommand("INSERT INTO BC_SYSTEM_ADAPTER_LIST (AdapterName,AdapterType,isPhysical,AdapterCategory,Checked,DeviceID,Ordering)  VALUES('" + EscapeSqlValue(adapterName) + "','" + EscapeSqlValue(AdapterType) + "'," + isPhysicalAdapter + ",'" + EscapeSqlValue(AdapterCategory) + "',False,'" + EscapeSqlValue(DeviceID) + "'," + currentMaximumOrder + ")", myConnection);
                             myCommand2.ExecuteNonQuery();
 
                             if (adapterFromPredefinedList == null)
                             {
                                 BCManagePredefinedAdaptersDBUtil.UpdateOrInsertSystemAdapterInPredefinedAdapterList(new BCNetworkAdapter()
-                                { AdapterName = adapterName, AdapterType = AdapterType, AdapterCategory = AdapterCategory, IsPhysical = isPhysicalAdapter, DeviceID = id2, Order = currentMaximumOrder });
+                                { AdapterName = adapterName, AdapterType = AdapterType, AdapterCategory = AdapterCategory, IsPhysical = isPhysicalAdapter, DeviceID = DeviceID, Order = currentMaximumOrder });
 
                             }
                         }
                         else
                         {
-                            OleDbCommand myCommand2 = new OleDbCommand("update BC_SYSTEM_ADAPTER_LIST set AdapterName='" + EscapeSqlValue(adapterName) + "' where (AdapterName='" + EscapeSqlValue(adapterName) + "' OR  DeviceID='" + EscapeSqlValue(id2) + "') ", myConnection);
+                            OleDbCommand myCommand2 = new OleDbCommand("update BC_SYSTEM_ADAPTER_LIST set AdapterName='" + EscapeSqlValue(adapterName) + "' where (AdapterName='" + EscapeSqlValue(adapterName) + "' OR  DeviceID='" + EscapeSqlValue(DeviceID) + "') ", myConnection);
                             myCommand2.ExecuteNonQuery();
                         }
                         myReader.Close();
@@ -891,12 +884,11 @@ namespace BridgeChecker
                             {
                                 // Unlike the refresh method, only the connection name is checked
                                 // for "wireless" here, not the device name.
-                                int primaryIndex = -1;
                                 // cpName comes from NetConnectionID, which is not filtered for
                                 // null in this query; a null value throws here and aborts the
                                 // rebuild.
-                                primaryIndex = cpName.ToLower().IndexOf("wireless");
-                                if (primaryIndex > -1 &&  
+                                int connectionNameWirelessIndex = cpName.ToLower().IndexOf("wireless");
+                                if (connectionNameWirelessIndex > -1 &&  
                                     ! string.IsNullOrEmpty (pnp) &&
                                     (
                                     pnp.IndexOf("ROOT\\") > -1 ||
@@ -906,7 +898,7 @@ namespace BridgeChecker
                                     AdapterType = BCConstants.TYPE_WIRELESS;
                                     isPhysicalAdapter = false;
                                 }
-                                else if (primaryIndex > -1 && ! string.IsNullOrEmpty(pnp) && pnp.IndexOf("ROOT\\") <= -1)
+                                else if (connectionNameWirelessIndex > -1 && ! string.IsNullOrEmpty(pnp) && pnp.IndexOf("ROOT\\") <= -1)
                                 {
                                     AdapterCategory = BCConstants.CATEGORY_SECONDARY;
                                     AdapterType = BCConstants.TYPE_WIRELESS;
@@ -952,8 +944,8 @@ namespace BridgeChecker
                     if (modemAdapter != null)
                     {
                         string adapterName1 = (string)modemAdapter["Name"];
-                        string DeviceID = (string)modemAdapter["PNPDeviceID"];
-                        string id2 = (string)modemAdapter["DeviceID"];
+                        string pnp = (string)modemAdapter["PNPDeviceID"];
+                        string DeviceID = (string)modemAdapter["DeviceID"];
 
                         // most of services are over-writing classes with there naming scheme to make it more readable to user
                         BCNetworkAdapter adapterFromPredefinedList = BCManagePredefinedAdaptersDBUtil.GetAdapterByName(adapterName1);
@@ -966,7 +958,7 @@ namespace BridgeChecker
                         }
                         else
                         {
-                            string AdapterTypeNeeded = ManageSystemAdaptersUtils.GetTypeOfAdapter(adapterName1, DeviceID);
+                            string AdapterTypeNeeded = ManageSystemAdaptersUtils.GetTypeOfAdapter(adapterName1, pnp);
                             if (AdapterTypeNeeded != "Default")
                             {
                                 if (AdapterTypeNeeded == "Wired")
@@ -1029,7 +1021,7 @@ namespace BridgeChecker
 
                         currentMaximumOrder++;
 
-                        string insertSQL = "INSERT INTO BC_SYSTEM_ADAPTER_LIST (AdapterName,AdapterType,isPhysical,AdapterCategory,Checked,DeviceID,Ordering)  VALUES('" + EscapeSqlValue(adapterName1) + "','" + EscapeSqlValue(AdapterType) + "'," + isPhysicalAdapter + ",'" + EscapeSqlValue(AdapterCategory) + "',False,'" + EscapeSqlValue(id2) + "'," + currentMaximumOrder.ToString() + ")";
+                        string insertSQL = "INSERT INTO BC_SYSTEM_ADAPTER_LIST (AdapterName,AdapterType,isPhysical,AdapterCategory,Checked,DeviceID,Ordering)  VALUES('" + EscapeSqlValue(adapterName1) + "','" + EscapeSqlValue(AdapterType) + "'," + isPhysicalAdapter + ",'" + EscapeSqlValue(AdapterCategory) + "',False,'" + EscapeSqlValue(DeviceID) + "'," + currentMaximumOrder.ToString() + ")";
                         Logger.Log("InsertSystemAdapter - Modem: Insert SQL is \n[" + insertSQL + "]");
                         // A failed modem insert is logged and skipped so one bad modem row does
                         // not stop the rebuild; the predefined list is still updated below.
@@ -1047,7 +1039,7 @@ namespace BridgeChecker
                         if (adapterFromPredefinedList == null)
                         {
                             BCManagePredefinedAdaptersDBUtil.UpdateOrInsertSystemAdapterInPredefinedAdapterList(new BCNetworkAdapter()
-                            { AdapterName = adapterName1, AdapterType = AdapterType, AdapterCategory = AdapterCategory, IsPhysical = isPhysicalAdapter, DeviceID = id2, Order = currentMaximumOrder });
+                            { AdapterName = adapterName1, AdapterType = AdapterType, AdapterCategory = AdapterCategory, IsPhysical = isPhysicalAdapter, DeviceID = DeviceID, Order = currentMaximumOrder });
 
                         }
                     }
@@ -1076,10 +1068,7 @@ namespace BridgeChecker
         /// </summary>
         public ArrayList getAdapterListByCategory(string category)
         {
-            ArrayList adapers = null;
-
-
-            adapers = new ArrayList();
+            ArrayList adapters = new ArrayList();
 
             try
             {
@@ -1091,31 +1080,31 @@ namespace BridgeChecker
                 {
 
                     {
-                        BCNetworkAdapter someAdapater = new BCNetworkAdapter();
+                        BCNetworkAdapter adapter = new BCNetworkAdapter();
                         try
                         {
                             // Columns are read by position: 0 is name, 1 type, 3 category and 5
                             // device id, so these reads depend on the table's column order.
-                            someAdapater.AdapterName = myReader.GetString(0);
-                            someAdapater.AdapterType = myReader.GetString(1);
-                            someAdapater.AdapterCategory = category;
-                            someAdapater.DeviceID = myReader.GetString(5);
+                            adapter.AdapterName = myReader.GetString(0);
+                            adapter.AdapterType = myReader.GetString(1);
+                            adapter.AdapterCategory = category;
+                            adapter.DeviceID = myReader.GetString(5);
                             var orderObject = myReader.GetValue(myReader.GetOrdinal("Ordering")); 
                             // A database null comes back as DBNull, not null, so this branch alone
                             // does not turn an empty Ordering into 0; Convert throws and the row
                             // is skipped.
                             if (orderObject != null)
                             {
-                                someAdapater.Order = Convert.ToInt32(orderObject);
+                                adapter.Order = Convert.ToInt32(orderObject);
                             }
                             else
                             {
-                                someAdapater.Order = 0;
+                                adapter.Order = 0;
                             }
-                            adapers.Add(someAdapater);
+                            adapters.Add(adapter);
                         }catch (Exception exp)
                         {
-                            Logger.LogError("Unable to load adapter: (" + someAdapater + ") and reason is :" + exp.Message);
+                            Logger.LogError("Unable to load adapter: (" + adapter + ") and reason is :" + exp.Message);
                          
                         }
                     }
@@ -1127,7 +1116,7 @@ namespace BridgeChecker
             {
                 Logger.LogError("GetAdapterListByCategory: unable to load adapter - " + exp.Message);
             }
-            return adapers;
+            return adapters;
         }
 
 
@@ -1137,8 +1126,7 @@ namespace BridgeChecker
         /// </summary>
         public ArrayList getAdaptersListByType(string type)
         {
-            ArrayList adapers = null;
-            adapers = new ArrayList();
+            ArrayList adapters = new ArrayList();
 
             try
             {
@@ -1150,20 +1138,20 @@ namespace BridgeChecker
                 {
 
                     {
-                        BCNetworkAdapter someAdapater = new BCNetworkAdapter();
-                        someAdapater.AdapterName = myReader.GetString(0);
-                        someAdapater.AdapterType = type;
-                        someAdapater.AdapterCategory = myReader.GetString(3);
-                        someAdapater.DeviceID = myReader.GetString(5);
+                        BCNetworkAdapter adapter = new BCNetworkAdapter();
+                        adapter.AdapterName = myReader.GetString(0);
+                        adapter.AdapterType = type;
+                        adapter.AdapterCategory = myReader.GetString(3);
+                        adapter.DeviceID = myReader.GetString(5);
                         var orderObject = myReader.GetValue(myReader.GetOrdinal("Ordering"));
                         if (orderObject != null)
                         {
-                            someAdapater.Order = Convert.ToInt32(orderObject);
+                            adapter.Order = Convert.ToInt32(orderObject);
                         } else
                         {
-                            someAdapater.Order = 0;
+                            adapter.Order = 0;
                         }
-                        adapers.Add(someAdapater);
+                        adapters.Add(adapter);
                     }
                 }
 
@@ -1173,7 +1161,7 @@ namespace BridgeChecker
             {
                 throw exp;
             }
-            return adapers;
+            return adapters;
         }
 
         /// <summary>
@@ -1182,9 +1170,7 @@ namespace BridgeChecker
         /// </summary>
         public ArrayList getSystemAdapterList()
         {
-            ArrayList adapers = null;
-
-            adapers = new ArrayList();
+            ArrayList adapters = new ArrayList();
             try
             {
                 OleDbCommand myCommand1 = new OleDbCommand("select * from BC_SYSTEM_ADAPTER_LIST ", myConnection);
@@ -1195,8 +1181,8 @@ namespace BridgeChecker
                 {
 
                     {
-                        string someAdapater = myReader.GetString(0);
-                        adapers.Add(someAdapater);
+                        string adapter = myReader.GetString(0);
+                        adapters.Add(adapter);
                     }
                 }
 
@@ -1208,7 +1194,7 @@ namespace BridgeChecker
                 Logger.LogError("Error: AdapterUtil-: unable to load system adapter list..." + exp.Message);
             }
 
-            return adapers;
+            return adapters;
         }
 
         private static void initilizeParameters()
@@ -1239,34 +1225,34 @@ namespace BridgeChecker
         public static void UpdateSystemAdaptersIfWindowsUpdated()
         {
             BCDBUtils objDBUtil = new BCDBUtils();
-            String currentWindowVersion = (String) objDBUtil.GetBCAppSettings()["OS_VERSION"];
-            string systemVersionano = BCUtils.getSystemVersionAndBuild();
-            if (String.IsNullOrEmpty(currentWindowVersion))
+            String savedWindowsVersion = (String) objDBUtil.GetBCAppSettings()["OS_VERSION"];
+            string currentWindowsVersion = BCUtils.getSystemVersionAndBuild();
+            if (String.IsNullOrEmpty(savedWindowsVersion))
             {
                 Logger.Log("System version not found in database, it's first time execution, inserting OS Version and nothing to do.....");
-                objDBUtil.SavePropertyInBCSetting("OS_VERSION", systemVersionano);
-                Logger.Log("Updated system version to current one - " + systemVersionano);
+                objDBUtil.SavePropertyInBCSetting("OS_VERSION", currentWindowsVersion);
+                Logger.Log("Updated system version to current one - " + currentWindowsVersion);
 
             } else
             {
                 // Both versions are lower-cased, so only a change of the version text rebuilds.
-                if (!currentWindowVersion.ToLower().Equals ( systemVersionano.ToLower()))
+                if (!savedWindowsVersion.ToLower().Equals ( currentWindowsVersion.ToLower()))
                 {
                     Logger.Log("");
                     Logger.Log("********************************************");
                     Logger.Log("System versions are not matching, need to restore adapter settings....");
-                    Logger.Log("Old Version - " + currentWindowVersion);
-                    Logger.Log("New Version - " + systemVersionano);
+                    Logger.Log("Old Version - " + savedWindowsVersion);
+                    Logger.Log("New Version - " + currentWindowsVersion);
                     InsertSystemAdaptersInDB();
                     Logger.Log("Done restoring adapters....");
-                    objDBUtil.SavePropertyInBCSetting("OS_VERSION", systemVersionano);
-                    Logger.Log("Updated system version to current one -" + systemVersionano);
+                    objDBUtil.SavePropertyInBCSetting("OS_VERSION", currentWindowsVersion);
+                    Logger.Log("Updated system version to current one -" + currentWindowsVersion);
                     Logger.Log("********************************************");
                     Logger.Log("");
                 }
                 else
                 {
-                    Logger.Log("System version (" + systemVersionano + ") is same so nothing to do....");
+                    Logger.Log("System version (" + currentWindowsVersion + ") is same so nothing to do....");
                 }
             }
             
