@@ -105,7 +105,7 @@ namespace BridgeChecker
         #endregion
 
 
-        #region Lexactovator License Code
+        #region LexActivator License Code
 
         /// <summary>
         /// Keys from here down are prop_name values in BC_Settings, read through GetAppSettingsFor.

@@ -95,15 +95,13 @@ namespace BridgeChecker
             {
                 try
                 {
-                    FileInfo f = new FileInfo(pathOfLogFile);
-                    // Adding 0.0F turns the long length into a float so the MB division below is
-                    // not done in whole numbers; 7340032 bytes gives b = 7.0, which rolls.
-                    float a = f.Length + 0.0F;
-
-                    float b = a / 1048576F;
+                    FileInfo logFile = new FileInfo(pathOfLogFile);
+                    // Dividing by a float keeps the MB size from being cut to whole numbers;
+                    // 7340032 bytes gives 7.0, which rolls.
+                    float sizeInMB = logFile.Length / 1048576F;
 
 
-                    if (b > 5d)
+                    if (sizeInMB > 5d)
                     {
                         // Log and LogError wait for the roll to end, so only this thread's own
                         // calls see the flag set.
@@ -117,14 +115,14 @@ namespace BridgeChecker
 
                             // The minute-level stamp keeps archive names distinct unless two rolls
                             // happen within the same minute.
-                            parentDir = parentDir + "//" + fileNameWithoutExt + "-rolled-at-" +
+                            string archivePath = parentDir + "//" + fileNameWithoutExt + "-rolled-at-" +
                                             DateTime.Now.ToString("MM_dd_yyyy_HH_mm") + ".log";
 
-                            File.Move(pathOfLogFile, parentDir);
+                            File.Move(pathOfLogFile, archivePath);
                         }
                         catch
                         {
-                            //HERE IN ROLLING IF WE TRY TO ARCHIVE FILE AND RENAME AND THERE WAS EXCEPTION WE DRONP THE FILE WITHOUT ROLLING IT
+                            //HERE IN ROLLING IF WE TRY TO ARCHIVE FILE AND RENAME AND THERE WAS EXCEPTION WE DROP THE FILE WITHOUT ROLLING IT
                             //BECAUSE SOME PROGRAMME IS HOLDING THE FILE         
                         }
 
@@ -166,10 +164,10 @@ namespace BridgeChecker
         private static void removeOldLogFiles()
         {
             Log("Logger: starting to remove old files..");
-            DirectoryInfo hdDirectoryInWhichToSearch = new DirectoryInfo(Directory.GetParent(pathOfLogFile).ToString());
+            DirectoryInfo logFolder = new DirectoryInfo(Directory.GetParent(pathOfLogFile).ToString());
             string globString = "bclog*.log";
 
-            FileInfo[] filesInDir = hdDirectoryInWhichToSearch.GetFiles(globString).OrderBy(p => p.LastWriteTime).ToArray();
+            FileInfo[] filesInDir = logFolder.GetFiles(globString).OrderBy(p => p.LastWriteTime).ToArray();
 
             // Keeps the five newest files matching bclog*.log, and the live file counts as one of
             // them. The list is sorted oldest first, so with 8 files the first 3 are deleted.

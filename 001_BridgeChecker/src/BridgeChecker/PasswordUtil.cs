@@ -16,10 +16,9 @@ namespace BridgeChecker
         /// <returns>Returns the SHA-1 Hash code in String format.</returns>
         public String hashCode(String str)
         {
-            var myString = new ASCIIEncoding().GetBytes(str);
-            var hashString = new SHA1CryptoServiceProvider();
-            String myStringHash = BitConverter.ToString(hashString.ComputeHash(myString)).Replace("-", "");
-            return myStringHash;
+            var bytes = new ASCIIEncoding().GetBytes(str);
+            var sha1 = new SHA1CryptoServiceProvider();
+            return BitConverter.ToString(sha1.ComputeHash(bytes)).Replace("-", "");
         }
     }
 }
