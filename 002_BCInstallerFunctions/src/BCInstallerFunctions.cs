@@ -81,17 +81,17 @@ namespace BCInstallerFunctions
                     if (shouldEnableAllAdapter)
                     {
                         uLog("BCUnInstallFunctions: enabling non-whitelisted adapters....");
-                        using (BridgeChecker.ManageSystemAdaptersUtils adminptr = new BridgeChecker.ManageSystemAdaptersUtils())
+                        using (BridgeChecker.ManageSystemAdaptersUtils adapterUtils = new BridgeChecker.ManageSystemAdaptersUtils())
                         {
                             try
                             {
-                                adminptr.initSystemAdapters();
+                                adapterUtils.initSystemAdapters();
                                 // The three category lists are merged into the primary list, so
                                 // every managed adapter, whatever its category, is handled in one
                                 // loop.
-                                System.Collections.ArrayList all_adapter_list = adminptr.getAdapterListByCategory(BridgeChecker.BCConstants.CATEGORY_PRIMARY);
-                                System.Collections.ArrayList secondary_aList = adminptr.getAdapterListByCategory(BridgeChecker.BCConstants.CATEGORY_SECONDARY);
-                                System.Collections.ArrayList third_aList = adminptr.getAdapterListByCategory(BridgeChecker.BCConstants.CATEGORY_THIRD);
+                                System.Collections.ArrayList all_adapter_list = adapterUtils.getAdapterListByCategory(BridgeChecker.BCConstants.CATEGORY_PRIMARY);
+                                System.Collections.ArrayList secondary_aList = adapterUtils.getAdapterListByCategory(BridgeChecker.BCConstants.CATEGORY_SECONDARY);
+                                System.Collections.ArrayList third_aList = adapterUtils.getAdapterListByCategory(BridgeChecker.BCConstants.CATEGORY_THIRD);
                                 all_adapter_list.AddRange(secondary_aList);
                                 all_adapter_list.AddRange(third_aList);
 
@@ -194,18 +194,17 @@ namespace BCInstallerFunctions
 
         /// <summary>
         /// Update path: each setting is written only when its property is non-empty, so settings
-        /// the installer did not pass keep their stored values. The parameter holds installer
-        /// properties, not an MSI handle.
+        /// the installer did not pass keep their stored values.
         /// </summary>
-        private static void updateAppSettingsOnReinstall(Dictionary<string, string> msiHandle)
+        private static void updateAppSettingsOnReinstall(Dictionary<string, string> properties)
         {
             Log("BCInstallFunctions: Updated started...");
-            BridgeChecker.BCDBUtils obbj = new BridgeChecker.BCDBUtils();
+            BridgeChecker.BCDBUtils dbUtils = new BridgeChecker.BCDBUtils();
 
             //Update the password is password is provided
-            String Password = GetPropertyStringValue(msiHandle, "PASSWORD");
-            String PasswordFilePath = GetPropertyStringValue(msiHandle, "PASSWORD_FILE_PATH");
-            String networkProxy = GetPropertyStringValue(msiHandle, "NETWORK_PROXY");
+            String Password = GetPropertyStringValue(properties, "PASSWORD");
+            String PasswordFilePath = GetPropertyStringValue(properties, "PASSWORD_FILE_PATH");
+            String networkProxy = GetPropertyStringValue(properties, "NETWORK_PROXY");
 
             // A password file path takes precedence; the plain PASSWORD is the fallback inside
             // each update method. PasswordFilePath is never null here because
@@ -230,7 +229,7 @@ namespace BCInstallerFunctions
             }
 
             //Update license key if provided
-            String licenseKey = GetPropertyStringValue(msiHandle, "LICENSE_KEY");
+            String licenseKey = GetPropertyStringValue(properties, "LICENSE_KEY");
             if (!string.IsNullOrEmpty(licenseKey))
             {
                 updateLicenseKey(licenseKey);
@@ -238,16 +237,16 @@ namespace BCInstallerFunctions
 
 
             //Update whitelist adapters if provided.
-            String whitelistadapters = GetPropertyStringValue(msiHandle, "WHITELIST_ADAPTERS_FILE_LOCATION");
-            String adaptersname = GetPropertyStringValue(msiHandle, "WHITELIST_ADAPTER");
+            String whitelistAdaptersFilePath = GetPropertyStringValue(properties, "WHITELIST_ADAPTERS_FILE_LOCATION");
+            String whitelistAdapters = GetPropertyStringValue(properties, "WHITELIST_ADAPTER");
             // Called even when both values are empty; the method then only logs that none were
             // given.
-            updateWhitelistAdapters(obbj, adaptersname, whitelistadapters, networkProxy);
+            updateWhitelistAdapters(dbUtils, whitelistAdapters, whitelistAdaptersFilePath, networkProxy);
             if (!string.IsNullOrEmpty(networkProxy))
             {
                 try
                 {
-                    obbj.SaveNetworkProxy(networkProxy);
+                    dbUtils.SaveNetworkProxy(networkProxy);
                 }
                 catch (Exception e)
                 {
@@ -258,19 +257,19 @@ namespace BCInstallerFunctions
             try
             {
                 String sql = "";
-                string rulePrimaryEnable = GetPropertyStringValue(msiHandle, "PRIMARY_ENABLE_DISABLE_SECONDARY");
+                string rulePrimaryEnable = GetPropertyStringValue(properties, "PRIMARY_ENABLE_DISABLE_SECONDARY");
                 if (!string.IsNullOrEmpty(rulePrimaryEnable))
                 {
                     // Rule values are stored as strings in BCMode_Settings keyed by PROPERTY_TYPE;
                     // an update statement only changes an existing row.
                     sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(rulePrimaryEnable) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_PRIMARY_ENABLE_DISABLE_SECONDARY + "'";
-                    obbj.ExecuteUpdateQuery(sql);
+                    dbUtils.ExecuteUpdateQuery(sql);
                 }
 
                 string rulePrimaryDisable = null;
                 string rulePrimaryDisableLV = null;
 
-                rulePrimaryEnable = GetPropertyStringValue(msiHandle, "PRIMARY_DISABLE_ENABLE_SECONDARY");
+                rulePrimaryEnable = GetPropertyStringValue(properties, "PRIMARY_DISABLE_ENABLE_SECONDARY");
                 if (!string.IsNullOrEmpty(rulePrimaryEnable))
                 {
                     rulePrimaryDisable = rulePrimaryEnable;
@@ -280,11 +279,11 @@ namespace BCInstallerFunctions
                     {
                         rulePrimaryDisableLV = "1";
                         sql = "update BCMode_Settings set PROPERTY_VALUE='" + rulePrimaryDisableLV + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS + "'";
-                        obbj.ExecuteUpdateQuery(sql);
+                        dbUtils.ExecuteUpdateQuery(sql);
                     } else
                     {
                         sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(rulePrimaryDisable) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_PRIMARY_DISABLE_ENABLE_SECONDARY + "'";
-                        obbj.ExecuteUpdateQuery(sql);
+                        dbUtils.ExecuteUpdateQuery(sql);
                         
                         // With "0" the leave-as-is rule is turned on, as a fresh install does, so
                         // one of the two rules is always "1".
@@ -292,32 +291,32 @@ namespace BCInstallerFunctions
                         {
                             rulePrimaryDisableLV = "1";
                             sql = "update BCMode_Settings set PROPERTY_VALUE='" + rulePrimaryDisableLV + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS + "'";
-                            obbj.ExecuteUpdateQuery(sql);
+                            dbUtils.ExecuteUpdateQuery(sql);
                         }
                     }
                 }
 
-                string rule_SECONDARY_ENABLE_ON_BOOTUP_SHUTDOWN = GetPropertyStringValue(msiHandle, "DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN");
-                if (!string.IsNullOrEmpty(rule_SECONDARY_ENABLE_ON_BOOTUP_SHUTDOWN))
+                string disableSecondaryOnBootupShutdown = GetPropertyStringValue(properties, "DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN");
+                if (!string.IsNullOrEmpty(disableSecondaryOnBootupShutdown))
                 {
-                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(rule_SECONDARY_ENABLE_ON_BOOTUP_SHUTDOWN) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN + "'";
-                    obbj.ExecuteUpdateQuery(sql);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(disableSecondaryOnBootupShutdown) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN + "'";
+                    dbUtils.ExecuteUpdateQuery(sql);
                 }
 
-                string releaseIp = GetPropertyStringValue(msiHandle, "RELEASE_IP_ADDRESS");
+                string releaseIp = GetPropertyStringValue(properties, "RELEASE_IP_ADDRESS");
                 if (!string.IsNullOrEmpty(releaseIp))
                 {
                     sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(releaseIp) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER + "'";
-                    obbj.ExecuteUpdateQuery(sql);
+                    dbUtils.ExecuteUpdateQuery(sql);
                 }
 
-                string thirdAdapter = GetPropertyStringValue(msiHandle, "ENABLE_TERTIARY_ADAPTER");
+                string thirdAdapter = GetPropertyStringValue(properties, "ENABLE_TERTIARY_ADAPTER");
                 if (!string.IsNullOrEmpty(thirdAdapter))
                 {
                     sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(thirdAdapter) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_ENABLE_THIRD_IF_BOTH_ARE_DISCONNECTED + "'";
-                    obbj.ExecuteUpdateQuery(sql);
+                    dbUtils.ExecuteUpdateQuery(sql);
                 }
-                string usbAdaptersAction = GetPropertyStringValue(msiHandle, "USB_ADAPTER_ACTION");
+                string usbAdaptersAction = GetPropertyStringValue(properties, "USB_ADAPTER_ACTION");
                 if (!string.IsNullOrEmpty(usbAdaptersAction))
                 {
                     // USB action is compared in lower case, and only the disable and whitelist
@@ -326,7 +325,7 @@ namespace BCInstallerFunctions
                     if (usbAdaptersAction.Equals(BridgeChecker.BCConstants.USB_ADAPTER_ACTION_DISABLE) || usbAdaptersAction.Equals(BridgeChecker.BCConstants.USB_ADAPTER_ACTION_WHITELIST))
                     {
                         sql = "update BCMode_Settings set PROPERTY_VALUE='" + usbAdaptersAction + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.USB_ADAPTERS_ACTION + "'";
-                        obbj.ExecuteUpdateQuery(sql);
+                        dbUtils.ExecuteUpdateQuery(sql);
                     }
                     else
                     {
@@ -334,15 +333,15 @@ namespace BCInstallerFunctions
                     }
                 }
                 // This property name is the same constant as the settings key it is written to.
-                string disableAllPrimaryIfAnyConnected = GetPropertyStringValue(msiHandle, BridgeChecker.BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED);
+                string disableAllPrimaryIfAnyConnected = GetPropertyStringValue(properties, BridgeChecker.BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED);
                 if (!string.IsNullOrEmpty(disableAllPrimaryIfAnyConnected))
                 {
                     sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(disableAllPrimaryIfAnyConnected) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED + "'";
-                    obbj.ExecuteUpdateQuery(sql);
+                    dbUtils.ExecuteUpdateQuery(sql);
                 }
                 // Debug logging is always rewritten, even on update: a missing value resets it to
                 // "0".
-                setupLoggingParam(msiHandle, obbj);
+                setupLoggingParam(properties, dbUtils);
 
                 Log("BCInstallFunctions: Update finished...");
             }
@@ -356,9 +355,9 @@ namespace BCInstallerFunctions
         /// Stores the debug logging flag as exactly "1" or "0"; any value other than "1", including
         /// empty, becomes "0".
         /// </summary>
-        private static void setupLoggingParam(Dictionary<string, string> msiHandle, BridgeChecker.BCDBUtils dbUtils)
+        private static void setupLoggingParam(Dictionary<string, string> properties, BridgeChecker.BCDBUtils dbUtils)
         {
-            String debugLoggingEnabled = GetPropertyStringValue(msiHandle, BridgeChecker.BCConstants.DEBUG_LOGGING_ENABLED);
+            String debugLoggingEnabled = GetPropertyStringValue(properties, BridgeChecker.BCConstants.DEBUG_LOGGING_ENABLED);
             if (!string.IsNullOrEmpty(debugLoggingEnabled) && debugLoggingEnabled.Equals("1"))
             {
                 debugLoggingEnabled = "1";
@@ -376,32 +375,32 @@ namespace BCInstallerFunctions
         /// back to defaults here, unlike the update path. Any error is logged and swallowed, so the
         /// install itself does not fail.
         /// </summary>
-        private static void ConfigureApp(Dictionary<string, string> msiHandle)
+        private static void ConfigureApp(Dictionary<string, string> properties)
         {
             try
             {
                 //Get the value for prperties from the msi handler
-                String ProductCode = GetPropertyStringValue(msiHandle, "ProductCode");
+                String ProductCode = GetPropertyStringValue(properties, "ProductCode");
 
-                String Password = GetPropertyStringValue(msiHandle, "PASSWORD");
-                String PrimaryAdapter = GetPropertyStringValue(msiHandle, "PRIMARY_ADAPTER");
-                String SecondaryAdapter = GetPropertyStringValue(msiHandle, "SECONDARY_ADAPTER");
-                String whitelistadapters = GetPropertyStringValue(msiHandle, "WHITELIST_ADAPTER");
+                String Password = GetPropertyStringValue(properties, "PASSWORD");
+                String PrimaryAdapter = GetPropertyStringValue(properties, "PRIMARY_ADAPTER");
+                String SecondaryAdapter = GetPropertyStringValue(properties, "SECONDARY_ADAPTER");
+                String whitelistadapters = GetPropertyStringValue(properties, "WHITELIST_ADAPTER");
 
-                String disablednadapters = GetPropertyStringValue(msiHandle, "DISABLE_ADAPTER_LIST");
-                String whitelistadaptersfilepath = GetPropertyStringValue(msiHandle, "WHITELIST_ADAPTERS_FILE_LOCATION");
+                String disablednadapters = GetPropertyStringValue(properties, "DISABLE_ADAPTER_LIST");
+                String whitelistadaptersfilepath = GetPropertyStringValue(properties, "WHITELIST_ADAPTERS_FILE_LOCATION");
 
-                String addIcon = GetPropertyStringValue(msiHandle, "ADD_ICON");
-                String addStratupMenuIcon = GetPropertyStringValue(msiHandle, "ADD_BC_STARTMENU_ICON");
+                String addIcon = GetPropertyStringValue(properties, "ADD_ICON");
+                String addStratupMenuIcon = GetPropertyStringValue(properties, "ADD_BC_STARTMENU_ICON");
 
-                String licenseKey = GetPropertyStringValue(msiHandle, "LICENSE_KEY");
+                String licenseKey = GetPropertyStringValue(properties, "LICENSE_KEY");
 
-                String adminPwdUrl = GetPropertyStringValue(msiHandle, "PASSWORD_FILE_PATH");
+                String adminPwdUrl = GetPropertyStringValue(properties, "PASSWORD_FILE_PATH");
 
 
                 // Default "1" for primary-enable-disable-secondary when nothing is passed.
                 string rulePrimaryEnable = "1";
-                string getValue = GetPropertyStringValue(msiHandle, "PRIMARY_ENABLE_DISABLE_SECONDARY");
+                string getValue = GetPropertyStringValue(properties, "PRIMARY_ENABLE_DISABLE_SECONDARY");
                 if (!string.IsNullOrEmpty(getValue))
                 {
                     rulePrimaryEnable = getValue;
@@ -411,7 +410,7 @@ namespace BCInstallerFunctions
                 // gives disable=0, LV=1; any other value gives disable=0, LV=0.
                 string rulePrimaryDisable = "0";
                 string rulePrimaryDisableWithLV = "0";
-                getValue = GetPropertyStringValue(msiHandle, "PRIMARY_DISABLE_ENABLE_SECONDARY");
+                getValue = GetPropertyStringValue(properties, "PRIMARY_DISABLE_ENABLE_SECONDARY");
                 if (!string.IsNullOrEmpty(getValue))
                 {
                     if (getValue.Equals("1"))
@@ -427,34 +426,34 @@ namespace BCInstallerFunctions
                     rulePrimaryDisable = "1";
                 }
 
-                string rule_SECONDARY_ENABLE_ON_BOOTUP_SHUTDOWN = "0";
-                getValue = GetPropertyStringValue(msiHandle, "DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN");
+                string disableSecondaryOnBootupShutdown = "0";
+                getValue = GetPropertyStringValue(properties, "DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN");
                 if (!string.IsNullOrEmpty(getValue))
                 {
-                    rule_SECONDARY_ENABLE_ON_BOOTUP_SHUTDOWN = getValue;
+                    disableSecondaryOnBootupShutdown = getValue;
                 }
 
 
                 // Releasing the IP address before disabling defaults to on.
                 string releaseIp = "1";
-                getValue = GetPropertyStringValue(msiHandle, "RELEASE_IP_ADDRESS");
+                getValue = GetPropertyStringValue(properties, "RELEASE_IP_ADDRESS");
                 if (!string.IsNullOrEmpty(getValue))
                 {
                     releaseIp = getValue;
                 }
 
                 string thirdAdapter = "0";//by default is will be disabled...
-                getValue = GetPropertyStringValue(msiHandle, "ENABLE_TERTIARY_ADAPTER");
+                getValue = GetPropertyStringValue(properties, "ENABLE_TERTIARY_ADAPTER");
                 if (!string.IsNullOrEmpty(getValue))
                 {
                     thirdAdapter = getValue;
                 }
-                String networkProxy = GetPropertyStringValue(msiHandle, "NETWORK_PROXY");
+                String networkProxy = GetPropertyStringValue(properties, "NETWORK_PROXY");
 
                 // An empty string is stored when no valid USB action is given, replacing any
                 // previous value.
                 string usbAdaptersAction = "";
-                getValue = GetPropertyStringValue(msiHandle, "USB_ADAPTER_ACTION");
+                getValue = GetPropertyStringValue(properties, "USB_ADAPTER_ACTION");
                 if (!string.IsNullOrEmpty(getValue))
                 {
                     getValue = getValue.ToLower();
@@ -469,7 +468,7 @@ namespace BCInstallerFunctions
                 }
 
                 string makeWifiAsPrimary = "0";
-                getValue = GetPropertyStringValue(msiHandle, "MAKE_WIRELESS_PRIMARY");
+                getValue = GetPropertyStringValue(properties, "MAKE_WIRELESS_PRIMARY");
                 // Only the exact string "1" makes the wireless adapter primary; any other value
                 // keeps wired as primary.
                 if ("1".Equals(getValue))
@@ -483,9 +482,9 @@ namespace BCInstallerFunctions
                 }
 
                 // No default: a missing value is stored as an empty string.
-                string disableAllPrimaryIfAnyConnected = GetPropertyStringValue(msiHandle, BridgeChecker.BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED);
+                string disableAllPrimaryIfAnyConnected = GetPropertyStringValue(properties, BridgeChecker.BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED);
                 
-                getValue = GetPropertyStringValue(msiHandle, "SHOW_ADAPTER_CONFIG_WINDOW");
+                getValue = GetPropertyStringValue(properties, "SHOW_ADAPTER_CONFIG_WINDOW");
                 if (!string.IsNullOrEmpty(getValue))
                 {
                     // Converts the value only; "1"/"0" and "true"/"false" are all accepted, so the
@@ -495,7 +494,7 @@ namespace BCInstallerFunctions
 
                 //Install the management instrumentation..
                 
-                String TargetDir = GetPropertyStringValue(msiHandle, "TARGETDIR");
+                String TargetDir = GetPropertyStringValue(properties, "TARGETDIR");
                 // Registration errors are logged and configuration continues.
                 try
                 {
@@ -610,7 +609,7 @@ namespace BCInstallerFunctions
                         dbUtils.ExecuteUpdateQuery(sql);
                     }
 
-                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(rule_SECONDARY_ENABLE_ON_BOOTUP_SHUTDOWN) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN + "'";
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(disableSecondaryOnBootupShutdown) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN + "'";
                     dbUtils.ExecuteUpdateQuery(sql);
 
                     sql = "update BCMode_Settings set PROPERTY_VALUE='" + EscapeSqlValue(releaseIp) + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER + "'";
@@ -628,7 +627,7 @@ namespace BCInstallerFunctions
                     sql = "update BCMode_Settings set PROPERTY_VALUE='" + makeWifiAsPrimary + "' where PROPERTY_TYPE='" + BridgeChecker.BCConstants.MAKE_WIRELESS_ADAPTER_PRIMARY + "'";
                     dbUtils.ExecuteUpdateQuery(sql);
 
-                    setupLoggingParam(msiHandle, dbUtils);
+                    setupLoggingParam(properties, dbUtils);
                 }
                 catch (System.Exception dbStrFault)
                 {
@@ -656,27 +655,25 @@ namespace BCInstallerFunctions
         /// URL (one per line), drops empty entries and inserts them in one call. Duplicates are
         /// passed on as given.
         /// </summary>
-        private static void updateWhitelistAdapters(BridgeChecker.BCDBUtils dbUtils, String wladapters, String wladaptersFilePath, String networkProxy)
+        private static void updateWhitelistAdapters(BridgeChecker.BCDBUtils dbUtils, String adapters, String adaptersFilePath, String networkProxy)
         {
             string[] allWhitelistAdapters = null;
-            string adapters = wladapters;
-            string adaptersFilePath = wladaptersFilePath;
             if (!string.IsNullOrEmpty(adapters))
             {
                 allWhitelistAdapters = adapters.Split(',');
             }
             if (!string.IsNullOrEmpty(adaptersFilePath))
             {
-                string[] ad = GetAllWhiteListAdapterFromFilePath(adaptersFilePath, networkProxy);
+                string[] fileAdapters = GetAllWhiteListAdapterFromFilePath(adaptersFilePath, networkProxy);
                 if (allWhitelistAdapters == null)
                 {
-                    allWhitelistAdapters = ad;
+                    allWhitelistAdapters = fileAdapters;
                 }
                 else
                 {
-                    // Concat keeps names from both sources; ad is null when the file was empty or
-                    // could not be read, and then only the given names are kept.
-                    allWhitelistAdapters = allWhitelistAdapters.Concat(ad ?? new string[0]).ToArray();
+                    // Concat keeps names from both sources; fileAdapters is null when the file was
+                    // empty or could not be read, and then only the given names are kept.
+                    allWhitelistAdapters = allWhitelistAdapters.Concat(fileAdapters ?? new string[0]).ToArray();
                 }
             }
             else
@@ -743,7 +740,7 @@ namespace BCInstallerFunctions
             string strAllData = null;
             Log("Loading whitelist adapters list from path - " + StripCredentials(filePath));
 
-            if (!string.IsNullOrEmpty(filePath) || !string.IsNullOrEmpty(filePath))
+            if (!string.IsNullOrEmpty(filePath))
             {
                 // The http test is case-insensitive here, unlike the password path choice.
                 if (filePath.ToLower().StartsWith("http"))
@@ -1068,14 +1065,14 @@ namespace BCInstallerFunctions
         /// </summary>
         private static string GetPropertyStringValue(Dictionary<string, String> data, String PropertyName)
         {
-            string strHandle = "";
+            string value = "";
             if (data != null && data.ContainsKey(PropertyName))
             {
-                strHandle = data[PropertyName];
+                value = data[PropertyName];
             }
             // Every value read is logged, so secret keys pass through GetLoggableValue first.
-            Log("For Key [" + PropertyName + "] value is [" + GetLoggableValue(PropertyName, strHandle) + "]");
-            return strHandle;
+            Log("For Key [" + PropertyName + "] value is [" + GetLoggableValue(PropertyName, value) + "]");
+            return value;
         }
 
         /// <summary>
@@ -1218,9 +1215,9 @@ namespace BCInstallerFunctions
         private static void regesterAssambliy(string workingDir)
         {
 
-            String sysemDrive = Environment.ExpandEnvironmentVariables("%systemdrive%");
+            String systemDrive = Environment.ExpandEnvironmentVariables("%systemdrive%");
             String commandARg = "regasm";
-            String assemblyPath = "\"" + sysemDrive + "\\program files\\reference assemblies\\microsoft\\framework\\v3.5\\system.management.instrumentation.dll\"";
+            String assemblyPath = "\"" + systemDrive + "\\program files\\reference assemblies\\microsoft\\framework\\v3.5\\system.management.instrumentation.dll\"";
             try
             {
                 Process process = new System.Diagnostics.Process();
