@@ -26,11 +26,11 @@ namespace BridgeChecker
         {
             get
             {
-                return this.vAlue.ToString();
+                return this.value.ToString();
             }
             set
             {
-                this.vAlue = value;
+                this.value = value;
             }
         }
 
@@ -110,7 +110,7 @@ namespace BridgeChecker
 
         private string cmdstatus;
         private string name;
-        private string vAlue;
+        private string value;
 
         /// <summary>
         /// Unlike the getters, this never throws on unset fields: string concatenation turns a null
@@ -129,7 +129,7 @@ namespace BridgeChecker
             // The tag is "status", not "CommandStatus", and name and value use lowercase tags.
             returnstr.AppendLine("<status>" + cmdstatus + "</status>");
             returnstr.AppendLine("<name>" + name + "</name>");
-            returnstr.AppendLine("<value>" + vAlue + "</value>");
+            returnstr.AppendLine("<value>" + value + "</value>");
             return returnstr.ToString();
         }
     }

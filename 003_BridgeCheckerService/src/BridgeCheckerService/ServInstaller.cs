@@ -22,19 +22,19 @@ namespace BridgeCheckerService
         public static string pathOfTempFile = pathOfAppDataFolder + "/inputparams.txt";
         public static string pathOferrorFile = pathOfAppDataFolder + "/GotError.txt";
 
-        static string tempPath = "";
+        static string shippedDBFile = "";
         static string workingDir = "";
         static string rootProgramFilesDir = "";
         private string addDesktopIcon = "1";
         private string addStartMenuIcon = "0";
         private string showAdapterConfigWindow = "0";
         public static bool silentinstall = true;
-        EventLog el = new EventLog();
+        EventLog eventLog = new EventLog();
         private BCDBUtils dbUtils = new BCDBUtils();
 
         public ServInstaller()
         {
-            ServiceName = "BridgeCheckerservice";
+            ServiceName = BCWindowsService.SERVICE_NAME;
         }
         private string desktopFolder = "";
 
@@ -45,7 +45,7 @@ namespace BridgeCheckerService
         private void initVariousPaths()
         {
 
-            el.Source = "BridgeChecker";
+            eventLog.Source = "BridgeChecker";
             int version = Environment.OSVersion.Version.Major;
             string OsDesciption = Environment.OSVersion.VersionString;
             if (version < 6)
@@ -75,12 +75,12 @@ namespace BridgeCheckerService
 
                 string systemDriveLetter = systemDrive.Substring(0, 1);
 
-                tempPath = rootProgramFilesDir + "/settings.mdb";
+                shippedDBFile = rootProgramFilesDir + "/settings.mdb";
                 workingDir = rootProgramFilesDir;
             }
             else
             {
-                tempPath = rootProgramFilesDir + "/settings.mdb";
+                shippedDBFile = rootProgramFilesDir + "/settings.mdb";
                 workingDir = rootProgramFilesDir;
             }
         }
@@ -104,7 +104,7 @@ namespace BridgeCheckerService
             }
             catch (Exception exp)
             {
-                el.WriteEntry("Install-->Check method-->" + exp.ToString());
+                eventLog.WriteEntry("Install-->Check method-->" + exp.ToString());
             }
         }
         public string GetUninstallCommandFor(string productDisplayName)
@@ -138,7 +138,7 @@ namespace BridgeCheckerService
 
         public override void Install(System.Collections.IDictionary savedState)
         {
-            el.Source = "BridgeChecker";
+            eventLog.Source = "BridgeChecker";
             base.Install(savedState);
             this.Context.Parameters["STANDALONE"] = "1";
             if (Convert.ToInt64(this.Context.Parameters["UILevel"]) == 5)
@@ -231,7 +231,7 @@ namespace BridgeCheckerService
             {
                 try
                 {
-                    el.WriteEntry(e.Message, EventLogEntryType.Error);
+                    eventLog.WriteEntry(e.Message, EventLogEntryType.Error);
                 }
                 catch { }
             }
@@ -299,7 +299,7 @@ namespace BridgeCheckerService
         protected override void OnCommitted(System.Collections.IDictionary savedState)
         {
             base.OnCommitted(savedState);
-            el.Source = "BridgeChecker";
+            eventLog.Source = "BridgeChecker";
             try
             {
                 regesterAssambliy();
@@ -324,7 +324,7 @@ namespace BridgeCheckerService
             dbUtils.ExecuteUpdateQuery(str);
             try
             {
-                ServiceController sc = new ServiceController("BridgeCheckerservice");
+                ServiceController sc = new ServiceController(BCWindowsService.SERVICE_NAME);
                 sc.Start();
             }
             catch (Exception e)
@@ -378,7 +378,7 @@ namespace BridgeCheckerService
             }
             catch (Exception e)
             {
-                el.WriteEntry("Bridgechecker: unable to write in install log file..." + e.Message);
+                eventLog.WriteEntry("Bridgechecker: unable to write in install log file..." + e.Message);
             }
         }
 
@@ -402,7 +402,7 @@ namespace BridgeCheckerService
                 string licenseKey = null;
                 string whitelistAdapter = null;
                 string listOfAdapterToDisable = null;
-                string failBackFile = null;
+                string passwordFilePath = null;
 
                 string primaryToSec = "1";
                 string secondaryToPrimary = "1";
@@ -492,10 +492,10 @@ namespace BridgeCheckerService
 
                         else if (s.StartsWith("FILE_PATH_PASSWORD"))
                         {
-                            failBackFile = s.Substring(s.IndexOf("=") + 1);
-                            if (!string.IsNullOrEmpty(failBackFile))
+                            passwordFilePath = s.Substring(s.IndexOf("=") + 1);
+                            if (!string.IsNullOrEmpty(passwordFilePath))
                             {
-                                failBackFile = CryptorEngine.Decrypt(failBackFile, true);
+                                passwordFilePath = CryptorEngine.Decrypt(passwordFilePath, true);
                             }
                         }
                         else if (s.StartsWith("ENABLE_TERTIARY_ADAPTER"))
@@ -538,7 +538,7 @@ namespace BridgeCheckerService
                 }
 
                 System.IO.Directory.CreateDirectory(pathOfAppDataFolder);
-                File.Copy(tempPath, pathToCopyDBFile);
+                File.Copy(shippedDBFile, pathToCopyDBFile);
                 // update password in db
                 BCDBUtils bcdbUtil = new BCDBUtils(pathToCopyDBFile);
 
@@ -556,20 +556,20 @@ namespace BridgeCheckerService
                         Log("Unable to save settings in BC_Settings table.... Reason: " + e.Message);
                     }
                 }
-                if (!string.IsNullOrEmpty(failBackFile) || !string.IsNullOrEmpty(pwd))
+                if (!string.IsNullOrEmpty(passwordFilePath) || !string.IsNullOrEmpty(pwd))
                 {
-                    if (failBackFile.Contains("http"))
+                    if (passwordFilePath.Contains("http"))
 
                     {
-                        updatePasswordUsingHttp(failBackFile, pwd, networkProxy);
+                        updatePasswordUsingHttp(passwordFilePath, pwd, networkProxy);
                     }
-                    else if (failBackFile.Contains(",") || failBackFile.Contains("////"))
+                    else if (passwordFilePath.Contains(",") || passwordFilePath.Contains("////"))
                     {
-                        updatePasswordFromNetwork(failBackFile, pwd);
+                        updatePasswordFromNetwork(passwordFilePath, pwd);
                     }
                     else
                     {
-                        updatePassword(failBackFile, pwd);
+                        updatePassword(passwordFilePath, pwd);
                     }
                 }
 
@@ -578,9 +578,9 @@ namespace BridgeCheckerService
                 {
                     try
                     {
-                        string sQL = "UPDATE BC_SYSTEM_ADAPTER_LIST SET AdapterCategory='" + BCConstants.CATEGORY_PRIMARY + "'"
+                        string sql = "UPDATE BC_SYSTEM_ADAPTER_LIST SET AdapterCategory='" + BCConstants.CATEGORY_PRIMARY + "'"
                             + "where AdapterName='" + escapeSqlValue(primaryAdp) + "'";
-                        bcdbUtil.ExecuteUpdateQuery(sQL);
+                        bcdbUtil.ExecuteUpdateQuery(sql);
                         Log("Inserted ito bc adapter tables");
                     }
                     catch (Exception e)
@@ -612,27 +612,27 @@ namespace BridgeCheckerService
                 }
                 try
                 {
-                    string sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(primaryToSec) + "' where PROPERTY_TYPE='" + BCConstants.RULE_PRIMARY_ENABLE_DISABLE_SECONDARY + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
-                    sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(secondaryToPrimary) + "' where PROPERTY_TYPE='" + BCConstants.RULE_PRIMARY_DISABLE_ENABLE_SECONDARY + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
+                    string sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(primaryToSec) + "' where PROPERTY_TYPE='" + BCConstants.RULE_PRIMARY_ENABLE_DISABLE_SECONDARY + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(secondaryToPrimary) + "' where PROPERTY_TYPE='" + BCConstants.RULE_PRIMARY_DISABLE_ENABLE_SECONDARY + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
                     // in case primary to sec is 0 i.e. unchecked(default) then we must set disable and do nothing to true
                     //otherwise all will show as uncheck .
                     if (secondaryToPrimary.Equals("0"))
                     {
-                        sqlx = "update BCMode_Settings set PROPERTY_VALUE='1' where PROPERTY_TYPE='" + BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS + "'";
-                        bcdbUtil.ExecuteUpdateQuery(sqlx);
+                        sql = "update BCMode_Settings set PROPERTY_VALUE='1' where PROPERTY_TYPE='" + BCConstants.RULE_PRIMARY_DISABLE_LEAVE_SECONDARY_AS_IS + "'";
+                        bcdbUtil.ExecuteUpdateQuery(sql);
                     }
-                    sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(disableSecondaryOnBootUpShutDown) + "' where PROPERTY_TYPE='" + BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
-                    sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(releaseIPAndDisableAdapter) + "' where PROPERTY_TYPE='" + BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
-                    sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(enableTertiaryIfBothAreDisconnectedStr) + "' where PROPERTY_TYPE='" + BCConstants.RULE_ENABLE_THIRD_IF_BOTH_ARE_DISCONNECTED + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
-                    sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(usbAdapterActionStr) + "' where PROPERTY_TYPE='" + BCConstants.USB_ADAPTERS_ACTION + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
-                    sqlx = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(subRuleDisableAllPriamrInTestIfAnyPrimaryRequired) + "' where PROPERTY_TYPE='" + BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED + "'";
-                    bcdbUtil.ExecuteUpdateQuery(sqlx);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(disableSecondaryOnBootUpShutDown) + "' where PROPERTY_TYPE='" + BCConstants.RULE_DISABLE_SECONDARY_ON_BOOTUP_SHUTDOWN + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(releaseIPAndDisableAdapter) + "' where PROPERTY_TYPE='" + BCConstants.RELEASE_IP_ADDRESS_BEFOR_DISABLE_ADAPTER + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(enableTertiaryIfBothAreDisconnectedStr) + "' where PROPERTY_TYPE='" + BCConstants.RULE_ENABLE_THIRD_IF_BOTH_ARE_DISCONNECTED + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(usbAdapterActionStr) + "' where PROPERTY_TYPE='" + BCConstants.USB_ADAPTERS_ACTION + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
+                    sql = "update BCMode_Settings set PROPERTY_VALUE='" + escapeSqlValue(subRuleDisableAllPriamrInTestIfAnyPrimaryRequired) + "' where PROPERTY_TYPE='" + BCConstants.SUB_RULE_DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED + "'";
+                    bcdbUtil.ExecuteUpdateQuery(sql);
                 }
                 catch (Exception e)
                 {
@@ -647,9 +647,9 @@ namespace BridgeCheckerService
             catch (Exception e)
             {
                 Log("Error occured ->" + e.Message);
-                if (el != null)
+                if (eventLog != null)
                 {
-                    el.WriteEntry("Got exception while registrering assembly: " + e.Message);
+                    eventLog.WriteEntry("Got exception while registrering assembly: " + e.Message);
                 }
                 throw e;
 
@@ -659,7 +659,7 @@ namespace BridgeCheckerService
         {
 
             String passwordToPut = null;
-            PasswordUtil pu = new PasswordUtil();
+            PasswordUtil pwdUtil = new PasswordUtil();
             BCDBUtils dbUtils = new BCDBUtils(pathToCopyDBFile);
             System.Net.WebProxy webProxy = null;
             if (!string.IsNullOrEmpty(filePath))
@@ -710,7 +710,7 @@ namespace BridgeCheckerService
 
             if (string.IsNullOrEmpty(passwordToPut) && !string.IsNullOrEmpty(pwd))
             {
-                passwordToPut = pu.hashCode(pwd);
+                passwordToPut = pwdUtil.hashCode(pwd);
             }
 
             if (!string.IsNullOrEmpty(passwordToPut))
@@ -732,14 +732,12 @@ namespace BridgeCheckerService
         {
 
             String passwordToPut = null;
-            PasswordUtil pu = new PasswordUtil();
+            PasswordUtil pwdUtil = new PasswordUtil();
             BCDBUtils dbUtil = new BCDBUtils(pathToCopyDBFile);
             if (!string.IsNullOrEmpty(filePath))
             {
                 try
                 {
-                    string userName = Environment.MachineName;
-
                     string username = "", password = "";
 
                     if (filePath.Contains(","))
@@ -803,7 +801,7 @@ namespace BridgeCheckerService
 
             if (string.IsNullOrEmpty(passwordToPut) && !string.IsNullOrEmpty(pwd))
             {
-                passwordToPut = pu.hashCode(pwd);
+                passwordToPut = pwdUtil.hashCode(pwd);
             }
 
             if (!string.IsNullOrEmpty(passwordToPut))
@@ -825,7 +823,7 @@ namespace BridgeCheckerService
         {
 
             String passwordToPut = null;
-            PasswordUtil pu = new PasswordUtil();
+            PasswordUtil pwdUtil = new PasswordUtil();
             BCDBUtils dbUtils = new BCDBUtils(pathToCopyDBFile);
             if (!string.IsNullOrEmpty(filePath))
             {
@@ -847,7 +845,7 @@ namespace BridgeCheckerService
 
             if (string.IsNullOrEmpty(passwordToPut) && !string.IsNullOrEmpty(pwd))
             {
-                passwordToPut = pu.hashCode(pwd);
+                passwordToPut = pwdUtil.hashCode(pwd);
             }
 
             if (!string.IsNullOrEmpty(passwordToPut))
@@ -1058,7 +1056,7 @@ namespace BridgeCheckerService
             {
 
 
-                el.WriteEntry(e.Message);
+                eventLog.WriteEntry(e.Message);
             }
 
         }
@@ -1077,21 +1075,21 @@ namespace BridgeCheckerService
                 }
                 try
                 {
-                    BCManager bc = new BCManager();
-                    string progFolder = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker\\serializedx.txt";
-                    string fileFolder = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\serializedx.txt";
-                    if (System.IO.File.Exists(fileFolder))
+                    BCManager bcManager = new BCManager();
+                    string serializedStatusFile = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\BridgeChecker\\serializedx.txt";
+                    string oldSerializedStatusFile = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\MireTor\\serializedx.txt";
+                    if (System.IO.File.Exists(oldSerializedStatusFile))
                     {
-                        File.Copy(fileFolder, progFolder);
-                        File.Delete(fileFolder);
+                        File.Copy(oldSerializedStatusFile, serializedStatusFile);
+                        File.Delete(oldSerializedStatusFile);
                         string status = "";
-                        bool bc0 = false;
-                        bool bc1 = false;
-                        bool bc2 = false;
-                        string pid = "";
+                        bool isConnected = false;
+                        bool isRegistered = false;
+                        bool removeStation = false;
+                        string uniqueId = "";
 
-                        bc.readSerialize(out status, out bc0, out bc1, out bc2, out pid);
-                        bc.createSerialize("Will send request shortly...", false, false, false,pid);
+                        bcManager.readSerialize(out status, out isConnected, out isRegistered, out removeStation, out uniqueId);
+                        bcManager.createSerialize("Will send request shortly...", false, false, false,uniqueId);
                     }
                 }
                 catch
@@ -1108,10 +1106,9 @@ namespace BridgeCheckerService
                     addIcon = normalizeParamValue(addIcon);
                 }
                 string addStartMenuIcon1 = this.Context.Parameters["ADD_BC_STARTMENU_ICON"];
-                String _addStartMenuIcon1 = "1";
                 if (string.IsNullOrEmpty(addStartMenuIcon1))
                 {
-                    addStartMenuIcon1 = _addStartMenuIcon1;
+                    addStartMenuIcon1 = "1";
                 }
                 else
                 {
@@ -1148,10 +1145,9 @@ namespace BridgeCheckerService
                     disableSecondaryOnBootUpShutDown = normalizeParamValue(disableSecondaryOnBootUpShutDown);
                 }
                 string releaseIP = this.Context.Parameters["RELEASE_IP_ADDRESS"];
-                String _releaseIP = "1";
                 if (string.IsNullOrEmpty(releaseIP))
                 {
-                    releaseIP = _releaseIP;
+                    releaseIP = "1";
                 }
                 else
                 {
@@ -1166,7 +1162,7 @@ namespace BridgeCheckerService
                     licenseKey = _licenseKey;
                 }
 
-                string failbackfile = this.Context.Parameters["PASSWORD_FILE_PATH"];
+                string passwordFilePath = this.Context.Parameters["PASSWORD_FILE_PATH"];
 
                 string enableTertiary = this.Context.Parameters["ENABLE_TERTIARY_ADAPTER"];
                 String _enableTertiary = normalizeParamValue(this.Context.Parameters["ENABLE_TERTIARY_ADAPTER1"]);
@@ -1221,7 +1217,7 @@ namespace BridgeCheckerService
                 tw.WriteLine("LICENSE_KEY=" + ce.Encrypt(licenseKey, true));
                 // The path may carry a network user and password after commas, so it is kept
                 // encrypted like the password and the licence key.
-                tw.WriteLine("FILE_PATH_PASSWORD=" + (string.IsNullOrEmpty(failbackfile) ? "" : ce.Encrypt(failbackfile, true)));
+                tw.WriteLine("FILE_PATH_PASSWORD=" + (string.IsNullOrEmpty(passwordFilePath) ? "" : ce.Encrypt(passwordFilePath, true)));
                 tw.WriteLine("NETWORK_PROXY=" + networkProxy);
                 tw.WriteLine("USB_ADAPTER_ACTION=" + usbAdapterAction);
                 tw.WriteLine("DISABLE_ALL_PRIMARY_IF_ANY_FIRST_PRIMARY_CONNECTED=" + subRuleDisableAllPriamrInTestIfAnyPrimaryRequired);
@@ -1229,9 +1225,9 @@ namespace BridgeCheckerService
             }
             catch (Exception e)
             {
-                if (el != null)
+                if (eventLog != null)
                 {
-                    el.WriteEntry("Got exception saveInputParams: " + e.Message);
+                    eventLog.WriteEntry("Got exception saveInputParams: " + e.Message);
                 }
             }
         }
