@@ -167,10 +167,9 @@ namespace csdlite
 
                 // If we have a delimiter, split after its index and then cut the string.
 
-                if (str.Length > 0 && str.IndexOf(delim) >= 0)
+                if (str.Length > 0 && index >= 0)
                 {
-                    string firstPart = str.Substring(0, index);
-                    list.Add(firstPart);
+                    list.Add(str.Substring(0, index));
 
                     // This skips the whole delimiter string and not just one character. With a
                     // 14-character DELIM found at index 5, the next piece starts at 19.
@@ -181,8 +180,7 @@ namespace csdlite
                 {
                     if (str.Length > 0)
                     {
-                        string lastPart = str;
-                        list.Add(lastPart);
+                        list.Add(str);
                     }
                     break;
                 }
@@ -220,8 +218,7 @@ namespace csdlite
                 // A zero return from the native call means failure or no entries. Either way null
                 // is returned, the same as an empty list.
                 if (ret == 0) return null;
-                string[] entries = mySplit(sb.ToString(), DELIM);
-                return entries;
+                return mySplit(sb.ToString(), DELIM);
             }
             catch
             {
@@ -245,8 +242,7 @@ namespace csdlite
                     int ret = getActiveConnsNative(sb, BUF_SIZE);
 
                     if (ret == 0) return null;
-                    string[] conns = mySplit(sb.ToString(), DELIM);
-                    return conns;
+                    return mySplit(sb.ToString(), DELIM);
                 }
                 catch
                 {
@@ -269,8 +265,7 @@ namespace csdlite
                     // This native call returns no status, so an empty buffer is the only sign that
                     // nothing is dialing. mySplit turns that into null.
                     getDialingConnsNative(sb, BUF_SIZE);              
-                    string[] conns = mySplit(sb.ToString(), DELIM);
-                    return conns;
+                    return mySplit(sb.ToString(), DELIM);
                 }
                 catch
                 {
@@ -291,7 +286,7 @@ namespace csdlite
                 if (ret == TRIAL_ERR)
                     MessageBox.Show(TRIAL_MES);
                 // Only 1 counts as success. TRIAL_ERR and any other code return false.
-                return (ret == 1) ? true : false;
+                return ret == 1;
             }
             catch
             {
