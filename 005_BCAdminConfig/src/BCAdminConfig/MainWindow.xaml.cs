@@ -21,7 +21,7 @@ namespace BCAdminConfig
 
         private string newPassword = "";
         private string confirmNewPassword = "";
-        private AboutWindow AboutWindow;
+        private AboutWindow aboutWindow;
         public MainWindow()
         {
             InitializeComponent();
@@ -56,10 +56,10 @@ namespace BCAdminConfig
 
         private void SetNetworkProxy_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            string network_proxy = BCDBUtils.GetAppSettingsFor(BCConstants.NETWORK_PROXY);
+            string networkProxy = BCDBUtils.GetAppSettingsFor(BCConstants.NETWORK_PROXY);
             // The stored proxy is reloaded every time the dialog opens, which discards unsaved
             // edits.
-            MainWindowViewModel.Instance.NetworkProxy = network_proxy;
+            MainWindowViewModel.Instance.NetworkProxy = networkProxy;
             ShowAwaitCustomDialog(sender, e, "SetNetworkProxyDialog");
         }
 
@@ -79,26 +79,26 @@ namespace BCAdminConfig
         {
             // One About window is reused. Closed resets the field because a closed WPF Window
             // cannot be shown again.
-            if (AboutWindow == null)
+            if (aboutWindow == null)
             {
-                AboutWindow = new AboutWindow();
-                AboutWindow.Closed += AboutWindow_Closed;
+                aboutWindow = new AboutWindow();
+                aboutWindow.Closed += AboutWindow_Closed;
             }
 
-            if (AboutWindow.IsVisible)
+            if (aboutWindow.IsVisible)
             {
-                AboutWindow.Activate();
+                aboutWindow.Activate();
             }
             else
             {
-                AboutWindow.ShowActivated = true;
-                AboutWindow.Show();
+                aboutWindow.ShowActivated = true;
+                aboutWindow.Show();
             }
         }
 
         private void AboutWindow_Closed(object sender, EventArgs e)
         {
-            AboutWindow = null;
+            aboutWindow = null;
         }
 
         private void EnableDebugLogging_MouseUp(object sender, MouseButtonEventArgs e)
@@ -278,9 +278,9 @@ namespace BCAdminConfig
 
         void SaveNetworkProxyButton_Click(object sender, RoutedEventArgs e)
         {
-            var _dbUtils = new BCDBUtils();
+            var dbUtils = new BCDBUtils();
             // Whatever NetworkProxy holds is saved, including an empty string.
-            _dbUtils.SavePropertyInBCSetting(BCConstants.NETWORK_PROXY, MainWindowViewModel.Instance.NetworkProxy);
+            dbUtils.SavePropertyInBCSetting(BCConstants.NETWORK_PROXY, MainWindowViewModel.Instance.NetworkProxy);
             this.HideDialog(sender);
         }
 
@@ -292,8 +292,8 @@ namespace BCAdminConfig
                 // default 5 becomes 5000. The value is set through Dispatcher.Invoke, so callers
                 // may be on any thread.
                 MainWindowViewModel.Instance.FlyoutDismissInterval = interval * 1000; //time is in second
-                var tempFlyout = this.Flyouts.Items[0] as Flyout;
-                if (tempFlyout == null)
+                var flyout = this.Flyouts.Items[0] as Flyout;
+                if (flyout == null)
                     return;
 
                 // An empty message leaves the flyout untouched, although the interval has already
@@ -305,20 +305,20 @@ namespace BCAdminConfig
 
                 if (style == FlyoutMessageStyle.Error)
                 {
-                    tempFlyout.Background = Brushes.Red;
+                    flyout.Background = Brushes.Red;
                 } else if (style == FlyoutMessageStyle.Warning)
                 {                    
                     // Warning uses an opaque custom colour. Any style other than Error or Warning
                     // shows green.
-                    tempFlyout.Background = new SolidColorBrush(Color.FromArgb(255, 248, 167, 27));
+                    flyout.Background = new SolidColorBrush(Color.FromArgb(255, 248, 167, 27));
                 }else
                 { 
-                    tempFlyout.Background = Brushes.Green;
+                    flyout.Background = Brushes.Green;
                 }
                 
                 // This toggles rather than opens, so a call made while the flyout is open closes
                 // it.
-                tempFlyout.IsOpen = !tempFlyout.IsOpen;                
+                flyout.IsOpen = !flyout.IsOpen;                
             });
         }
         

@@ -38,7 +38,7 @@ namespace BridgeChecker
             //Get a copy of the file
             String pathToExistingDB = "";
             
-            String ProgamFilesx86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            String programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 
             // A failure anywhere in this block is shown to the user but does not stop
             // construction, so the form still loads and the licence check below still runs.
@@ -53,12 +53,12 @@ namespace BridgeChecker
                 // folder.
                 if (Environment.GetEnvironmentVariable("ProgramFiles(x86)") != null)    //64bit systems
                 {
-                    string systemDrive = ProgamFilesx86.Substring(0, 1);
+                    string systemDrive = programFilesFolder.Substring(0, 1);
                     pathToExistingDB = systemDrive + ":/Program Files (x86)/MireTor/BridgeChecker/settings.mdb";
                 }
                 else
                 {
-                    pathToExistingDB = ProgamFilesx86 + "/MireTor/BridgeChecker/settings.mdb";
+                    pathToExistingDB = programFilesFolder + "/MireTor/BridgeChecker/settings.mdb";
                 }
 
                 //Next, copy the file from program folder to appdata folder
@@ -98,8 +98,8 @@ namespace BridgeChecker
             int counter = 0;
             foreach (Process clsProcess in Process.GetProcesses())
             {
-                string name2 = clsProcess.ProcessName.ToLower();
-                if (name2.Equals(name.ToLower()))
+                string processName = clsProcess.ProcessName.ToLower();
+                if (processName.Equals(name.ToLower()))
                 {
                     counter++;
                 }

@@ -29,31 +29,10 @@ namespace BCAdminConfig.UIComponents
 
         private void PopulateVersionDetails()
         {
-            Assembly Version = System.Reflection.Assembly.GetAssembly(this.GetType());
+            Assembly assembly = System.Reflection.Assembly.GetAssembly(this.GetType());
 
-            if (Version != null)
+            if (assembly != null)
             {
-                string version = Version.GetName().Version.ToString();
-                var data = new ArrayList();
-
-                foreach (string str in version.Split('.'))
-                {
-                    data.Add(str);
-                }
-                data.TrimToSize();
-
-                string strVersion;
-                if (data[3].ToString().Equals("0"))
-                {
-                    strVersion = data[0].ToString() + "." + data[1].ToString();
-                }
-                else
-                {
-                    strVersion = data[0].ToString() + "." + data[1].ToString() + "." + data[3].ToString();
-                }
-
-                string strBuild = data[2].ToString();
-
                 // The displayed text comes from BCUtils.getVersionAndBuild, joined with commas.
                 VersionInfo.Text = string.Join(",", BCUtils.getVersionAndBuild().ToArray());
                 // The year comes from the current clock.

@@ -74,11 +74,11 @@ namespace BCAdminConfig.UIComponents
 
         private void ReloadSystemAdaptersButton_Click(object sender, RoutedEventArgs e)
         {
-            using (var makeDB = new ManageSystemAdaptersUtils())
+            using (var adapterUtils = new ManageSystemAdaptersUtils())
             {
                 // Refreshes the adapter table from the machine before the grid reloads it, so the
                 // reload shows the current system adapters.
-                makeDB.RefreshSystemAdapterInDB(false);
+                adapterUtils.RefreshSystemAdapterInDB(false);
             }
             MainWindowViewModel.Instance.LoadSystemAdapters();
         }

@@ -188,9 +188,9 @@ namespace BCAdminConfig.UIComponents
                                     // can only be one of the fixed values accepted above.
                                     string escapedAdapterName = importAdapter.AdapterName.Replace("'", "''");
                                     string insertAdaptersQuery = "insert into BC_PRE_DEFINED_ADAPTER_LIST (AdapterName,AdapterType,AdapterCategory,Checked) values ('" + escapedAdapterName + "','" + importAdapter.AdapterType + "','" + importAdapter.AdapterCategory + "',false)";
-                                    BCDBUtils requestHandler = new BCDBUtils();
-                                    requestHandler.ExecuteUpdateQuery(insertAdaptersQuery);
-                                    requestHandler.ReleaseDBConnection();
+                                    BCDBUtils dbUtils = new BCDBUtils();
+                                    dbUtils.ExecuteUpdateQuery(insertAdaptersQuery);
+                                    dbUtils.ReleaseDBConnection();
                                 }
                                 catch (Exception)
                                 {
@@ -204,13 +204,13 @@ namespace BCAdminConfig.UIComponents
                         // One message box lists all parse rejections and failed inserts together.
                         if (sb.Length > 0)
                         {
-                            System.Text.StringBuilder sb2 = new System.Text.StringBuilder();
+                            System.Text.StringBuilder summary = new System.Text.StringBuilder();
                             string statusHeader = "Status: Following Adapter(s) Can Not Be Imported";
                             string statusSeparator = "............................................................";
-                            sb2.AppendLine(statusHeader);
-                            sb2.AppendLine(statusSeparator);
-                            sb2.Append(sb);
-                            System.Windows.MessageBox.Show(sb2.ToString());
+                            summary.AppendLine(statusHeader);
+                            summary.AppendLine(statusSeparator);
+                            summary.Append(sb);
+                            System.Windows.MessageBox.Show(summary.ToString());
                         }
                         // This runs after the insert loop, whether or not any row went in.
                         BCManagePredefinedAdaptersDBUtil.ReInitPredefinedAdapterList();
@@ -369,18 +369,18 @@ namespace BCAdminConfig.UIComponents
                 return null;
             }
 
-            T lookingForParent = null;
-            int childrenCounts = System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent);
-            for (int index = 0; index < childrenCounts; ++index)
+            T foundChild = null;
+            int childrenCount = System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent);
+            for (int index = 0; index < childrenCount; ++index)
             {
                 var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, index);
                 // Only children that are not T are searched into. A T with the wrong name is
                 // skipped along with its whole subtree.
                 if ((child as T) == null)
                 {
-                    lookingForParent = FindChild<T>(child, childName);
+                    foundChild = FindChild<T>(child, childName);
 
-                    if (lookingForParent != null)
+                    if (foundChild != null)
                     {
                         break;
                     }
@@ -393,20 +393,20 @@ namespace BCAdminConfig.UIComponents
                         // If the child's name is set for search
                         if (frameworkElement != null && frameworkElement.Name == childName)
                         {
-                            lookingForParent = child as T;
+                            foundChild = child as T;
                             break;
                         }
                     }
                     else
                     {
                         // child element found.
-                        lookingForParent = child as T;
+                        foundChild = child as T;
                         break;
                     }
                 }
             }
 
-            return lookingForParent;
+            return foundChild;
         }
     }
 }

@@ -171,42 +171,42 @@ namespace BCAdminConfig.UIComponents
                 return true;
             }
 
-            bool returnValForName = false;
+            bool matchesType = false;
 
 
             if (string.IsNullOrEmpty(FilterCBValue) || FilterCBValue.Equals("All"))
             {
-                returnValForName = true;
+                matchesType = true;
             }
             else
             if (bCNetworkAdapter.AdapterType.Equals(FilterCBValue))
             {
-                returnValForName = true;
+                matchesType = true;
             }
             else
             {
-                returnValForName = false;
+                matchesType = false;
             }
 
 
             if (string.IsNullOrEmpty(FilterText))
             {
-                return returnValForName;
+                return matchesType;
             }
 
-            bool returnValForText = false;
+            bool matchesName = false;
             // Case-insensitive substring match, e.g. "wi" matches "Intel Wireless".
             if (bCNetworkAdapter.AdapterName.ToLower().Contains(FilterText.ToLower()))
             {
-                returnValForText = true;
+                matchesName = true;
             }
             else
             {
-                returnValForText = false;
+                matchesName = false;
             }
 
 
-            return returnValForName && returnValForText;
+            return matchesType && matchesName;
         }
 
         public void AddNewAdapter()
