@@ -64,13 +64,13 @@ namespace BridgeChecker
         public bool isstart = false;
         public bool addp = false;
         public string tempstr;
-        public string Finout = "";
+        public string serializedStatus = "";
         public string catcherror = "";
 
         public string universalError = "";
         public string nooflines = "";
         public bool createLOG = false;
-        public int countsOfl = 0;
+        public int logLineCount = 0;
 
         public static string pathofSer = pathOfAppDataFolder + "\\serializedx.txt";
 
@@ -789,7 +789,7 @@ namespace BridgeChecker
           }
       }
 
-      private void GetAdapters4Xml(XmlElement elementE, XmlElement elementS, XmlElement element1, XmlElement element2, XmlElement element3, XmlElement element4, XmlElement element5,XmlElement macad)
+      private void GetAdapters4Xml(XmlElement systemAdapters, XmlElement adapter, XmlElement displayName, XmlElement deviceName, XmlElement status, XmlElement category, XmlElement type,XmlElement mac)
       {
 
           myConnection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pathOfDB + ";Jet OLEDB:Database Password=Password;");
@@ -802,47 +802,47 @@ namespace BridgeChecker
 
               while (dbreader.Read())
               {
-                  elementS.AppendChild(element1);
-                  element1.InnerText = dbreader["AdapterName"].ToString();
+                  adapter.AppendChild(displayName);
+                  displayName.InnerText = dbreader["AdapterName"].ToString();
 
-                  elementS.AppendChild(element2);
-                  element2.InnerText = dbreader["AdapterName"].ToString();
+                  adapter.AppendChild(deviceName);
+                  deviceName.InnerText = dbreader["AdapterName"].ToString();
                  
 
-                  elementS.AppendChild(element4);
-                  element4.InnerText = dbreader["AdapterCategory"].ToString();
+                  adapter.AppendChild(category);
+                  category.InnerText = dbreader["AdapterCategory"].ToString();
 
-                  elementS.AppendChild(element5);
-                  element5.InnerText = dbreader["AdapterType"].ToString();
+                  adapter.AppendChild(type);
+                  type.InnerText = dbreader["AdapterType"].ToString();
                  
                   String deviceID = dbreader["DeviceID"].ToString();
                   if (dbreader["AdapterType"].ToString().ToLower().Equals("mobile data card")||dbreader["AdapterType"].ToString().ToLower().Equals("modem"))
                   {
-                      //@@ check connection status and set element3
+                      //@@ check connection status and set status
                      
                       CSDial cs = new CSDial();
-                      bool isC = cs.entryIsActive(dbreader["AdapterName"].ToString());
+                      bool isActive = cs.entryIsActive(dbreader["AdapterName"].ToString());
 
-                      elementS.AppendChild(element3);
-                      if (isC)
+                      adapter.AppendChild(status);
+                      if (isActive)
                       {
-                          element3.InnerText = "Connected";
+                          status.InnerText = "Connected";
                       }
                       else
                       {
-                          element3.InnerText = "Disconnected";
+                          status.InnerText = "Disconnected";
                       }
 
                   }
                   else
                   {
-                      elementS.AppendChild(element3);
-                      element3.InnerText = GetConnectionstatusByAdaptername(dbreader["AdapterName"].ToString(), deviceID);
+                      adapter.AppendChild(status);
+                      status.InnerText = GetConnectionstatusByAdaptername(dbreader["AdapterName"].ToString(), deviceID);
                   }
 
-                  elementS.AppendChild(macad);
-                  macad.InnerText = getHostMacAddress(dbreader["AdapterName"].ToString());
-                  elementE.AppendChild(elementS.Clone());
+                  adapter.AppendChild(mac);
+                  mac.InnerText = getHostMacAddress(dbreader["AdapterName"].ToString());
+                  systemAdapters.AppendChild(adapter.Clone());
               }
 
 
@@ -1501,7 +1501,7 @@ namespace BridgeChecker
 
               int l = System.IO.File.ReadLines(pathOftempLogFile).Count();
               
-              countsOfl = l;
+              logLineCount = l;
               if (nol > l)
               {
                   nol = l;
@@ -1554,7 +1554,7 @@ namespace BridgeChecker
           str = str + ";<RemoveStation>" + rs.ToString();
           str = str + ";<uid>" + uid;
 
-          Finout = str;
+          serializedStatus = str;
           
           //Serialize object to a text file.
           try
@@ -1570,13 +1570,13 @@ namespace BridgeChecker
                                       FileMode.CreateNew);
 
               //Serialize the object
-              SerializerObj.Serialize(WriteFileStream, Finout);
+              SerializerObj.Serialize(WriteFileStream, serializedStatus);
 
               //Cleanup
               WriteFileStream.Close();
 
 
-              return Finout;
+              return serializedStatus;
           }
           catch (Exception ex)
           {

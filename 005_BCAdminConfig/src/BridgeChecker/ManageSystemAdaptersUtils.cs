@@ -191,63 +191,63 @@ namespace BridgeChecker
                 reader = myCommand.ExecuteReader();
                 while (reader.Read())
                 {
-                    BCNetworkAdapter androidAdapter = new BCNetworkAdapter();
+                    BCNetworkAdapter systemAdapter = new BCNetworkAdapter();
                     int pos = reader.GetOrdinal("AdapterCategory");
-                    androidAdapter.AdapterCategory = reader.GetValue(pos).ToString();
+                    systemAdapter.AdapterCategory = reader.GetValue(pos).ToString();
 
                     pos = reader.GetOrdinal("AdapterName");
                     String tempAdpaterName = reader.GetValue(pos).ToString();
                   
-                    androidAdapter.AdapterName = tempAdpaterName;
+                    systemAdapter.AdapterName = tempAdpaterName;
 
                     pos = reader.GetOrdinal("AdapterType");
-                    androidAdapter.AdapterType = reader.GetValue(pos).ToString();
+                    systemAdapter.AdapterType = reader.GetValue(pos).ToString();
 
                     pos = reader.GetOrdinal("isPhysical");
                     // The stored value is turned into text and parsed, so only "True" or "False"
                     // (in any case) is accepted and anything else throws.
-                    androidAdapter.IsPhysical = Convert.ToBoolean(reader.GetValue(pos).ToString());
+                    systemAdapter.IsPhysical = Convert.ToBoolean(reader.GetValue(pos).ToString());
 
                     pos = reader.GetOrdinal("DeviceID");
-                    androidAdapter.DeviceID = reader.GetValue(pos).ToString();
+                    systemAdapter.DeviceID = reader.GetValue(pos).ToString();
 
                     
                     // Only the first row seen for each of these three categories becomes the key
                     // adapter, and later rows of the same category are left out of keyAdapters.
-                    if (androidAdapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY || 
-                        androidAdapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY ||
-                        androidAdapter.AdapterCategory == BCConstants.CATEGORY_THIRD )
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY || 
+                        systemAdapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY ||
+                        systemAdapter.AdapterCategory == BCConstants.CATEGORY_THIRD )
                     {
-                        if (!keyAdapters.Contains(androidAdapter.AdapterCategory))
+                        if (!keyAdapters.Contains(systemAdapter.AdapterCategory))
                         {
-                            keyAdapters.Add(androidAdapter.AdapterCategory, androidAdapter);
+                            keyAdapters.Add(systemAdapter.AdapterCategory, systemAdapter);
                         }
                     }
 
-                    if (androidAdapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY)
+                    if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_PRIMARY)
                     {
                         // Two rows with the same name and DeviceID make Add throw, and with only a
                         // finally here the exception leaves this method after the rows read so far
                         // have been loaded.
-                        primaryAdaptersList.Add(androidAdapter.AdapterName + "_" + androidAdapter.DeviceID, androidAdapter);
+                        primaryAdaptersList.Add(systemAdapter.AdapterName + "_" + systemAdapter.DeviceID, systemAdapter);
                     }
-                    else if (androidAdapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY)
+                    else if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_SECONDARY)
                     {
-                        secondaryAdaptersList.Add(androidAdapter.AdapterName + "_" + androidAdapter.DeviceID, androidAdapter);
+                        secondaryAdaptersList.Add(systemAdapter.AdapterName + "_" + systemAdapter.DeviceID, systemAdapter);
                     }
-                    else if (androidAdapter.AdapterCategory == BCConstants.CATEGORY_THIRD)
+                    else if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_THIRD)
                     {
                         // A category matching none of these five constants is still read but lands
                         // in no list.
-                        thirdAdaptersList.Add( androidAdapter);
+                        thirdAdaptersList.Add( systemAdapter);
                     }
-                    else if (androidAdapter.AdapterCategory == BCConstants.CATEGORY_WHITELIST)
+                    else if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_WHITELIST)
                     {
-                        whitelistAdaptersList.Add( androidAdapter);
+                        whitelistAdaptersList.Add( systemAdapter);
                     }
-                    else if (androidAdapter.AdapterCategory == BCConstants.CATEGORY_DISABLE)
+                    else if (systemAdapter.AdapterCategory == BCConstants.CATEGORY_DISABLE)
                     {
-                        disableAdapterList.Add( androidAdapter);
+                        disableAdapterList.Add( systemAdapter);
                     }
 
                     
