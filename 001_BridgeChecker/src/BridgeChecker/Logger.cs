@@ -19,7 +19,6 @@ namespace BridgeChecker
         private static string loggingEnabled;
         private static System.Timers.Timer   logRollingTimer = null;
         private static string pathOfLogFile;
-        private static bool isRolling = false;
 
         public static void initLoggerWithLogFilePath(string logFilePath)
         {
@@ -103,9 +102,6 @@ namespace BridgeChecker
 
                     if (sizeInMB > 5d)
                     {
-                        // Log and LogError wait for the roll to end, so only this thread's own
-                        // calls see the flag set.
-                        isRolling = true;
                         try
                         {
                             logger.Close();
@@ -130,10 +126,8 @@ namespace BridgeChecker
                         // file opened again in append mode.
                         logger = null;
 
-                        // Cleared before the file is opened again, so a failed open does not keep
-                        // it set; Log and LogError then open the file at their next call.
-                        isRolling = false;
-
+                        // A failed open leaves the writer null; Log and LogError then open the
+                        // file at their next call.
                         createNewFile();
 
                         Log("***********Rolled log file and created new one***********");
@@ -196,9 +190,6 @@ namespace BridgeChecker
         {
             try
             {
-                if (isRolling)
-                    return;
-
                 // Before initLoggerWithLogFilePath runs, there is no path to open; the exception
                 // is swallowed and the entry is lost.
                 if (logger == null)
@@ -218,9 +209,6 @@ namespace BridgeChecker
 
             try
             {
-                if (isRolling)
-                    return;
-               
                if(loggingEnabled!=null && loggingEnabled.Equals("0"))
                return;
 

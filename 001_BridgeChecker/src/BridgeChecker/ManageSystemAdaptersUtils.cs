@@ -1181,8 +1181,7 @@ namespace BridgeChecker
                 {
 
                     {
-                        string adapter = myReader.GetString(0);
-                        adapters.Add(adapter);
+                        adapters.Add(myReader.GetString(0));
                     }
                 }
 

@@ -17,7 +17,6 @@ namespace BridgeChecker
         private static string loggingEnabled;
         private static System.Timers.Timer logRollingTimer;
         private static String pathOfLogFile;
-        private static bool isRolling;
         public static void initLoggerWithLogFilePath(string logFilePath)
         {
             // A second call does nothing once a writer exists, so the first log path stays in use
@@ -98,9 +97,6 @@ namespace BridgeChecker
                     float megaBytesSize = (float) ((bytes + 0.0f) / 1048576); //1048576 -> number of bytes in 1 MB
                     if (megaBytesSize > 5)
                     {
-                        // Log and LogError are synchronized with the roll, so they wait for it;
-                        // only this thread's own calls see the flag set.
-                        isRolling = true;
                         //close the file and rename it with roll flag and create a new file
                         try
                         {
@@ -118,10 +114,9 @@ namespace BridgeChecker
                         {
                         }
                         // The writer is replaced even when the close or rename threw, so logging
-                        // continues in a file at the same path. The flag is cleared first, so a
-                        // failed open leaves Log and LogError to open the file at their next call.
+                        // continues in a file at the same path; a failed open leaves Log and
+                        // LogError to open the file at their next call.
                         logger = null;
-                        isRolling = false;
                         createNewFile();
                         Log("***********Rolled log file and created new one***********");
                         logInitMesage();
@@ -178,12 +173,8 @@ namespace BridgeChecker
         {
             try
             {
-                // Errors skip only the rolling check and not the debug switch, so they are still
-                // written when debug logging is off.
-                if ((isRolling))
-                {
-                    return;
-                }
+                // Errors skip the debug switch, so they are still written when debug logging is
+                // off.
                 if (logger == null)
                 {
                     createNewFile();
@@ -202,10 +193,6 @@ namespace BridgeChecker
         {
             try
             {
-                if ((isRolling))
-                {
-                    return;
-                }
                 if (loggingEnabled != null && loggingEnabled.Equals("0"))
                 {
                     ////dont log if bc logging level is set as 0
